@@ -72,7 +72,7 @@ namespace PCJobs
             OnStart?.Invoke("下载", true, $"[{order_num} 执行完成]");
             Task.Delay(1000).Wait();
 
-            OnFinish?.Invoke("下载", true);
+            OnFinish?.Invoke("下载", true, "");
         }
 
         private void UplaodItemChange(Action action, string order_num)
@@ -86,7 +86,7 @@ namespace PCJobs
             action.Invoke();
             OnStart?.Invoke("上传", true, $"[{order_num} 执行完成]");
             Task.Delay(1000).Wait();
-            OnFinish?.Invoke("上传", true);
+            OnFinish?.Invoke("上传", true, "");
         }
 
         /// <summary>
@@ -130,7 +130,7 @@ namespace PCJobs
                 var tcontant = handlermodel.msgContant;
                 // A message whose content equals a job still at state 0 with the same action is
                 // dropped, so a repeated delivery does not queue the job twice.
-                var orderSchedules = SQLite.OrderScheduleDal.GetOrderSchedule(state: 0, queueAction: handlermodel.queueAction.ToString());
+                var orderSchedules = SQLite.OrderScheduleDal.GetOrderSchedule(OrderState: 0, queueAction: handlermodel.queueAction.ToString());
                 if (orderSchedules.Exists((m) => m.ConsumerContent.Equals(tcontant)))
                 {
                     return;
@@ -197,28 +197,28 @@ namespace PCJobs
                         try
                         {
                             // The stored action is the enum name as text, so it is matched against
-                            // the MqQueueName string constants here.
+                            // the MqQueueEnum names here.
                             switch (item.queueAction)
                             {
-                                case MqQueueName.origin:
+                                case nameof(MqQueueEnum.origin):
                                     originConsumer(content, guid, isContinue: true);
                                     break;
-                                case MqQueueName.zduploading:
+                                case nameof(MqQueueEnum.zduploading):
                                     zduploadingConsumer(content, guid, isContinue: true);
                                     break;
-                                case MqQueueName.chuxiudownload:
+                                case nameof(MqQueueEnum.chuxiudownload):
                                     chuxiudownloadConsumer(content, guid, isContinue: true);
                                     break;
-                                case MqQueueName.jingxiuupload:
+                                case nameof(MqQueueEnum.jingxiuupload):
                                     jingxiuuploadConsumer(content, guid, isContinue: true);
                                     break;
-                                case MqQueueName.jingxiudownload:
+                                case nameof(MqQueueEnum.jingxiudownload):
                                     jingxiudownloadConsumer(content, guid, isContinue: true);
                                     break;
-                                case MqQueueName.plateImgDownload:
+                                case nameof(MqQueueEnum.plateImgDownload):
                                     plateImgDownloadConsumer(content, guid, isContinue: true);
                                     break;
-                                case MqQueueName.webPageDownload:
+                                case nameof(MqQueueEnum.webPageDownload):
                                     webPageDownloadConsumer(content, guid, isContinue: true);
                                     break;
                                 default:

@@ -192,7 +192,7 @@ namespace PCJobs
                                 {
                                     //获取文件MD5
                                     long fileLength = 0;
-                                    string filemd5 = RedisHelper.Common.GetMD5HashFromFile(filepath, ref fileLength);
+                                    string filemd5 = RedisHelper.Common.GetMD5HashFromFile(filepath, out fileLength);
 
                                     uploadFileReq req = new uploadFileReq()
                                     {

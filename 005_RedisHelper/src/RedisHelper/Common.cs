@@ -227,7 +227,7 @@ namespace RedisHelper
         public static bool GetDotNetVersion(string version)
         {
             string strVersion = "0";
-            using (Microsoft.Win32.RegistryKey netRegKey = Microsoft.Win32.RegistryKey.OpenRemoteBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, "")
+            using (Microsoft.Win32.RegistryKey netRegKey = Microsoft.Win32.Registry.LocalMachine
             .OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\"))
             {
                 foreach (string versionKeyName in netRegKey.GetSubKeyNames())

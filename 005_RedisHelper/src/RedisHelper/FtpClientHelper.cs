@@ -144,8 +144,8 @@ namespace RedisHelper
         {
             AutoConnect();
             _ftpClient.RetryAttempts = 2;//3次试下载
-            // Resume continues an existing local file instead of replacing it.
-            var result = _ftpClient.DownloadFile(localPath, remotePath, FtpLocalExists.Resume, FtpVerify.Retry);
+            // Append (resume) continues an existing local file instead of replacing it.
+            var result = _ftpClient.DownloadFile(localPath, remotePath, FtpLocalExists.Append, FtpVerify.Retry);
             Disconnect();
             return result;
         }
@@ -154,7 +154,7 @@ namespace RedisHelper
         {
             AutoConnect();
             _ftpClient.RetryAttempts = 2;//3次试下载
-            List<FtpResult> retValue = _ftpClient.DownloadDirectory(localFolder, remoteFolder, FtpFolderSyncMode.Update, FtpLocalExists.Resume, FtpVerify.Retry);
+            List<FtpResult> retValue = _ftpClient.DownloadDirectory(localFolder, remoteFolder, FtpFolderSyncMode.Update, FtpLocalExists.Append, FtpVerify.Retry);
             Disconnect();
             return retValue;
         }

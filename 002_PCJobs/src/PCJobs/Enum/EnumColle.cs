@@ -18,7 +18,26 @@ namespace PCJobs.Enum
         任务完成 = 60,
         精修完成 = 70,
         改片中 = 80,
-        作废 = 90
+        作废 = 90,
+        套版完成 = 100
+    }
+    /// <summary>
+    /// 下载目录，值为 DownloadFloderPath.dnpairs 的键
+    /// </summary>
+    public enum DownloadFloderPathEnum
+    {
+        下载原图文件 = 10,
+        下载转档图片 = 40,
+        下载精修图文件 = 50,
+        套版文件 = 70
+    }
+    /// <summary>
+    /// 上传目录，值为 UploadFloderPath.uppairs 的键
+    /// </summary>
+    public enum UploadFloderPathEnum
+    {
+        上传转档后的工程文件 = 10,
+        上传精修图后的工程文件 = 40
     }
     /// <summary>
     /// Stage codes. 挂起 is 200, well above the normal stage range.

@@ -6,7 +6,7 @@ namespace PCJobs.RabbitMq
 {
     public class RabbitProducerToPcStation : BaseProducerPool
     {
-        private static RabbitProducerOptions GetOptions(string host)
+        internal static RabbitProducerOptions GetOptions(string host)
         {
 
             string[] hosts = new string[] { host };

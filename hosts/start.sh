@@ -1,0 +1,27 @@
+#!/bin/bash
+# Starts the hosts the program and the tests need, all on 127.0.0.1: Redis, RabbitMQ (with the
+# user, password and virtual host that RabbitProducerToPcStation names), the FTP host, Xvfb :99,
+# and the back-end / file-server stand-in (stubs/BackendStandIn). Also leaves the .NET Framework
+# key in Mono's registry as an installer would. Safe to run again.
+set -e
+cd "$(dirname "$0")/.."
+mkdir -p run
+redis-cli -p 6379 ping >/dev/null 2>&1 || redis-server --port 6379 --daemonize yes >/dev/null
+if ! rabbitmqctl status >/dev/null 2>&1; then
+  rabbitmq-server -detached >/dev/null 2>&1 || true
+  for i in $(seq 1 120); do rabbitmqctl status >/dev/null 2>&1 && break; sleep 1; done
+  rabbitmqctl await_startup --timeout 120 >/dev/null
+fi
+rabbitmqctl list_vhosts | grep -qx CorrectCommonVirtualhost || rabbitmqctl add_vhost CorrectCommonVirtualhost >/dev/null
+rabbitmqctl list_users | grep -q '^admin' || rabbitmqctl add_user admin '<rabbitmq-password>' >/dev/null
+rabbitmqctl set_permissions -p CorrectCommonVirtualhost admin '.*' '.*' '.*' >/dev/null
+if ! (exec 3<>/dev/tcp/127.0.0.1/2121) 2>/dev/null; then
+  nohup /usr/bin/python3 hosts/ftpserver.py run/ftp 2121 > run/ftp.log 2>&1 &
+fi
+if ! pgrep -x Xvfb >/dev/null; then
+  nohup Xvfb :99 -screen 0 1280x800x24 > run/xvfb.log 2>&1 &
+fi
+reg=/etc/mono/registry/LocalMachine/software/microsoft/net\ framework\ setup/ndp/v4/full
+mkdir -p "$reg"
+[ -f "$reg/values.xml" ] || echo '<values><value name="Version" type="string">4.8.04084</value></values>' > "$reg/values.xml"
+for i in $(seq 1 50); do (exec 3<>/dev/tcp/127.0.0.1/2121) 2>/dev/null && break; sleep 0.2; done
