@@ -440,13 +440,13 @@ namespace PCJobs
                                 return returnvalue;
                             }
                             // Only the first finished task's retoucher is notified. The payload is
-                            // JSON whose value is itself a JSON string.
+                            // a ResConsumerModel whose msgContant is itself a JSON string.
                             var retoucher_id = finishedInfoModels[0]?.retoucher_id;
                             if(!string.IsNullOrWhiteSpace(retoucher_id))
                             {
                                 finishedInfoModels[0].order_state = parpitem.order_state;
                                 string routingkey = MqQueueName.connect(retoucher_id);                                   
-                                string downmodel = JsonConvert.SerializeObject(new { type = MqQueueEnum.jingxiudownload, value = JsonConvert.SerializeObject(finishedInfoModels[0]) });
+                                string downmodel = JsonConvert.SerializeObject(new ResConsumerModel { queueAction = MqQueueEnum.jingxiudownload, msgContant = JsonConvert.SerializeObject(finishedInfoModels[0]) });
                                 // A failed publish is only logged and does not fail the upload.
                                 try
                                 {
