@@ -21,7 +21,13 @@ fi
 if ! pgrep -x Xvfb >/dev/null; then
   nohup Xvfb :99 -screen 0 1280x800x24 > run/xvfb.log 2>&1 &
 fi
+if ! (exec 3<>/dev/tcp/127.0.0.1/5080) 2>/dev/null; then
+  dotnet build stubs/BackendStandIn -nologo -v q >/dev/null
+  nohup dotnet stubs/BackendStandIn/bin/Debug/net10.0/BackendStandIn.dll --urls http://127.0.0.1:5080 --store run/store > run/standin.log 2>&1 &
+fi
 reg=/etc/mono/registry/LocalMachine/software/microsoft/net\ framework\ setup/ndp/v4/full
 mkdir -p "$reg"
 [ -f "$reg/values.xml" ] || echo '<values><value name="Version" type="string">4.8.04084</value></values>' > "$reg/values.xml"
-for i in $(seq 1 50); do (exec 3<>/dev/tcp/127.0.0.1/2121) 2>/dev/null && break; sleep 0.2; done
+for port in 2121 5080; do
+  for i in $(seq 1 100); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
+done

@@ -36,7 +36,11 @@ namespace BRARENEX.Framework.RabbitMQ
                 VirtualHost = VirtualHost,
                 AutomaticRecoveryEnabled = true
             };
-            return factory.CreateConnection(Hosts.ToList());
+            var connection = factory.CreateConnection(Hosts.ToList());
+            // Closed when its application domain is unloaded, whose threads can't end while one
+            // still reads from the broker.
+            AppDomain.CurrentDomain.DomainUnload += (s, e) => connection.Abort();
+            return connection;
         }
     }
 

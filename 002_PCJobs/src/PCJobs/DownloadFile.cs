@@ -336,7 +336,7 @@ namespace PCJobs
         {
             // A trailing separator is forced so "C:\\PC2" does not match root "C:\\PC", and the
             // comparison ignores case as Windows paths do.
-            string baseDir = Path.GetFullPath(folder).TrimEnd('\\', '/') + "\\";
+            string baseDir = Path.GetFullPath(folder).TrimEnd('\\', '/') + Path.DirectorySeparatorChar;
             string full = Path.GetFullPath(candidate);
             return full.StartsWith(baseDir, StringComparison.OrdinalIgnoreCase);
         }

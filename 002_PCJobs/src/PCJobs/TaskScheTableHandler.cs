@@ -67,6 +67,9 @@ namespace PCJobs
                 convertdataTable = dngriddata;
             }
             if (convertdataTable == null) return;
+            // Jobs add and update rows from several tasks at once; a DataTable takes one writer.
+            lock (convertdataTable)
+            {
             // At most one row per order: the old row is removed and a new one added with a fresh
             // id.
             var removediterm = convertdataTable.AsEnumerable().FirstOrDefault(m => m["orderNum"]?.ToString() == model.orderNum);
@@ -95,6 +98,7 @@ namespace PCJobs
             row["ScheduleValue"] = (System.Convert.ToDecimal((model.imageSchedule * 1.0) / (model.ImageTotal * 1.0) * 1.0 * 100.00).ToString("0.00") + " %");
             convertdataTable.Rows.Add(row);
             convertdataTable.AcceptChanges();
+            }
         }
 
         /// <summary>
@@ -113,6 +117,8 @@ namespace PCJobs
                 convertdataTable = dngriddata;
             }
             if (convertdataTable == null) return;
+            lock (convertdataTable)
+            {
             // Quotes are doubled so an order number with an apostrophe does not break the filter
             // expression.
             var results = convertdataTable.Select("orderNum='" + model.orderNum?.Replace("'", "''") + "'").OrderByDescending(m=>m["id"]).ToArray();
@@ -129,6 +135,7 @@ namespace PCJobs
             {
                 // An unknown order is added as a new row, so updates work before any add.
                 AddGridData(actype, model);
+            }
             }
         }
 
