@@ -14,7 +14,7 @@ var app = WebApplication.CreateBuilder(args).Build();
 var json = new JsonSerializerOptions { PropertyNamingPolicy = null, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.Create(System.Text.Unicode.UnicodeRanges.All) };
 var seedFile = app.Configuration["seed"] ?? Path.Combine(AppContext.BaseDirectory, "seed", "seed.json");
 var imageDir = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(seedFile))!, "images");
-var store = app.Configuration["store"] ?? Path.Combine(Path.GetTempPath(), "backend-standin-" + Environment.ProcessId);
+var store = Path.GetFullPath(app.Configuration["store"] ?? Path.Combine(Path.GetTempPath(), "backend-standin-" + Environment.ProcessId));
 Directory.CreateDirectory(store);
 
 var orders = new ConcurrentDictionary<string, Order>();
@@ -87,7 +87,7 @@ object Son(StoredFile f) => new
 {
     f.fileId, f.fileName, f.type, oriType = f.format, thumbnSize = f.isThumb ? "1" : null, f.state, fileExtension = Path.GetExtension(f.fileName).TrimStart('.'),
     f.size, ossSize = f.size, f.width, f.height, f.md5, createAppId = "standin", f.createTime, f.creater, bucket = "standin", ossKey = f.fileId.ToString(),
-    uploadType = 2, step = 0, f.url, fileListNos = ListNos(f), f.mainFileId
+    uploadType = 2, step = 0, f.url, fileListNos = ListNos(f), mainFileId = f.mainFileId ?? 0
 };
 object Record(StoredFile f)
 {
@@ -97,7 +97,7 @@ object Record(StoredFile f)
         f.fileId, f.fileName, oriUrl = f.url, oriFileName = f.fileName, oriFileExtension = Path.GetExtension(f.fileName).TrimStart('.'), f.type, oriType = f.format,
         thumbnSize = thumb != null ? 1 : (int?)null, f.state, fileExtension = Path.GetExtension(f.fileName).TrimStart('.'), f.size, ossSize = f.size, f.width, f.height, f.md5,
         createAppId = "standin", f.createTime, f.creater, bucket = "standin", ossKey = f.fileId.ToString(), uploadType = 2, step = 0, f.url, ext = (string?)null,
-        fileListNos = ListNos(f), f.mainFileId, pres = new object[0], refs = new object[0], thumbs = thumb != null ? new[] { Son(thumb) } : new object[0],
+        fileListNos = ListNos(f), mainFileId = f.mainFileId ?? 0, pres = new object[0], refs = new object[0], thumbs = thumb != null ? new[] { Son(thumb) } : new object[0],
         shifts = new object[0], shis = new object[0], action = 0, label = "0"
     };
 }

@@ -26,19 +26,12 @@ namespace PCNetStation.Tests
             this.station = station;
         }
 
-        private static DataTable Table()
-        {
-            var table = new DataTable();
-            foreach (var name in new[] { "id", "orderNum", "customName", "ImageTotal", "imageSchedule", "ScheduleValue" }) table.Columns.Add(name);
-            return table;
-        }
-
         [Fact]
         public void OriginDownloadsTheImagesAndSortsThePlateImages()
         {
             var order = Backend.NewOrder("OR");
-            var up = Table();
-            var down = Table();
+            var up = Station.Table();
+            var down = Station.Table();
             new TaskScheTableHandler(up, down);
             station.Send(MqQueueEnum.origin, new BeginInfoModel
             {

@@ -95,6 +95,16 @@ namespace PCNetStation.Tests
             downloadImages = new List<DownLoadImages> { new DownLoadImages { downloadFileName = order + "-1.jpg", downloadFileUrl = Backend.ImageUrl("orig1.jpg") } }
         });
 
+        /// <summary>
+        /// A progress table with the columns that TaskScheTableHandler fills.
+        /// </summary>
+        public static System.Data.DataTable Table()
+        {
+            var table = new System.Data.DataTable();
+            foreach (var name in new[] { "id", "orderNum", "customName", "ImageTotal", "imageSchedule", "ScheduleValue" }) table.Columns.Add(name);
+            return table;
+        }
+
         public string OrderDir(string order, params string[] parts) => Path.Combine(new[] { Dir, order + "_Li" }.Concat(parts).ToArray());
 
         /// <summary>
