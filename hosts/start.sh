@@ -1,8 +1,9 @@
 #!/bin/bash
 # Starts the hosts the program and the tests need, all on 127.0.0.1: Redis, RabbitMQ (with the
 # user, password and virtual host that RabbitProducerToPcStation names), the FTP host, Xvfb :99,
-# and the back-end / file-server stand-in (stubs/BackendStandIn). Also leaves the .NET Framework
-# key in Mono's registry as an installer would. Safe to run again.
+# and the back-end / file-server stand-in (stubs/BackendStandIn). Also leaves in Mono's registry
+# the keys that Windows has (the .NET Framework version an installer writes, and the Run key that
+# the start-up registration writes to). Safe to run again.
 set -e
 cd "$(dirname "$0")/.."
 mkdir -p run
@@ -25,9 +26,10 @@ if ! (exec 3<>/dev/tcp/127.0.0.1/5080) 2>/dev/null; then
   dotnet build stubs/BackendStandIn -nologo -v q >/dev/null
   nohup dotnet stubs/BackendStandIn/bin/Debug/net10.0/BackendStandIn.dll --urls http://127.0.0.1:5080 --store run/store > run/standin.log 2>&1 &
 fi
-reg=/etc/mono/registry/LocalMachine/software/microsoft/net\ framework\ setup/ndp/v4/full
-mkdir -p "$reg"
-[ -f "$reg/values.xml" ] || echo '<values><value name="Version" type="string">4.8.04084</value></values>' > "$reg/values.xml"
+reg=/etc/mono/registry/LocalMachine/software/microsoft
+mkdir -p "$reg/net framework setup/ndp/v4/full" "$reg/windows/currentversion/run"
+[ -f "$reg/net framework setup/ndp/v4/full/values.xml" ] || echo '<values><value name="Version" type="string">4.8.04084</value></values>' > "$reg/net framework setup/ndp/v4/full/values.xml"
+[ -f "$reg/windows/currentversion/run/values.xml" ] || echo '<values></values>' > "$reg/windows/currentversion/run/values.xml"
 for port in 2121 5080; do
   for i in $(seq 1 100); do (exec 3<>/dev/tcp/127.0.0.1/$port) 2>/dev/null && break; sleep 0.2; done
 done

@@ -1,0 +1,158 @@
+using PCJobs;
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PCNetStation.UiTests
+{
+    /// <summary>
+    /// Runs window code on a thread of its own, and answers the dialogs it opens the way a user
+    /// would: each open form that handle accepts is taken care of by it.
+    /// </summary>
+    internal sealed class Ui : IDisposable
+    {
+        private volatile bool stopped;
+        public readonly ConcurrentQueue<string> Seen = new ConcurrentQueue<string>();
+
+        public Ui(Func<Form, Ui, bool> handle)
+        {
+            var handled = new ConcurrentDictionary<Form, bool>();
+            new Thread(() =>
+            {
+                while (!stopped)
+                {
+                    Thread.Sleep(100);
+                    foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+                        if (form.IsHandleCreated && !handled.ContainsKey(form) && handle(form, this)) handled[form] = true;
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public static void Run(Action action)
+        {
+            Exception error = null;
+            var thread = new Thread(() => { try { action(); } catch (Exception e) { error = e; } });
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            Assert.True(thread.Join(120000));
+            if (error != null) throw new Exception("window code failed", error);
+        }
+
+        /// <summary>
+        /// A message box: records "title: text" and presses the button given.
+        /// </summary>
+        public bool Answer(Form form, DialogResult button)
+        {
+            if (form.GetType().Name != "MessageBoxForm") return false;
+            Seen.Enqueue(form.Text + ": " + form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form));
+            form.BeginInvoke((Action)(() => form.DialogResult = button));
+            return true;
+        }
+
+        public static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+
+        public void Dispose() => stopped = true;
+    }
+
+    public class WindowTests
+    {
+        private static readonly string LoginInfo = AppDomain.CurrentDomain.BaseDirectory + "LoginInfo";
+
+        private static string NewDir()
+        {
+            var dir = Path.Combine(Path.GetTempPath(), "ui-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        [Fact]
+        public void TheAccountDialogNeedsBothFieldsThenSavesLoginInfoAndStarts()
+        {
+            File.Delete(LoginInfo);
+            var dir = NewDir();
+            var login = "ui" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var ui = new Ui((form, u) => u.Answer(form, DialogResult.OK)))
+            {
+                Ui.Run(() =>
+                {
+                    var dialog = new LgoinInputText();
+                    dialog.Show();
+                    Ui.Field<TextBox>(dialog, "textBox2").Text = login;
+                    Ui.Field<Button>(dialog, "button1").PerformClick();
+                    Assert.False(File.Exists(LoginInfo));
+                    Assert.True(dialog.Visible);
+
+                    Ui.Field<TextBox>(dialog, "textBox1").Text = dir;
+                    Ui.Field<Button>(dialog, "button1").PerformClick();
+                });
+                Thread.Sleep(1500);
+                Assert.Equal("信息必填提示: 目录或者修片师账号必填！", ui.Seen.First());
+            }
+            Assert.Equal(dir + "|" + login, File.ReadAllText(LoginInfo));
+            Assert.Equal(dir, ConfigManager.PCDir);
+            Assert.Equal(login, ConfigManager.RetoucherID);
+            // The tray body it starts listens on the new login's queue.
+            var factory = new RabbitMQ.Client.ConnectionFactory { HostName = ConfigManager.RabbitmqHost, UserName = "admin", Password = "<rabbitmq-password>", VirtualHost = "CorrectCommonVirtualhost" };
+            using (var connection = factory.CreateConnection())
+            using (var channel = connection.CreateModel())
+                Assert.Equal(1u, channel.QueueDeclarePassive(PCJobs.RabbitMq.MqQueueName.connect(login)).ConsumerCount);
+        }
+
+        [Fact]
+        public void TheTrayMenuShowsTheUserAndOpensItsWindows()
+        {
+            var dir = NewDir();
+            var login = "ui" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            File.WriteAllText(LoginInfo, dir + "|" + login);
+            PCJobs.SQLite.DownFileQueueDal.InsertScheduleDetail(new[] { 0, 1, 1 }.Select(m => new PCJobs.SQLite.tbDownFileQueue { OrderNum = "M" + login, DownloadState = m }).ToList());
+            string progress = null;
+            using (var ui = new Ui((form, u) =>
+            {
+                if (!(form is TaskScheduleForm)) return u.Answer(form, DialogResult.No);
+                var grids = form.Controls.Cast<Control>().SelectMany(m => m.Controls.OfType<DataGridView>()).ToList();
+                var down = grids.Select(m => (System.Data.DataTable)m.DataSource).Single(m => m.Rows.Count > 0);
+                progress = form.Text + " " + grids.Count + " " + string.Join(",", down.Columns.Cast<System.Data.DataColumn>().Select(m => m.ColumnName))
+                    + " " + down.Select("orderNum='M" + login + "'").Single()["ScheduleValue"];
+                form.BeginInvoke((Action)form.Close);
+                return true;
+            }))
+            {
+                Ui.Run(() =>
+                {
+                    var body = new frmBody();
+                    body.Show();
+                    Assert.Equal("当前用户: " + login, Ui.Field<ToolStripMenuItem>(body, "mnuUserLogin").Text);
+                    Assert.Equal("当前版本: 2023001", Ui.Field<ToolStripMenuItem>(body, "mnuVersion").Text);
+                    var menu = Ui.Field<ContextMenuStrip>(body, "mnuBody");
+                    Assert.Equal(new[] { "上传", "下载", "mnuUserLogin", "mnuVersion" }, menu.Items.Cast<ToolStripItem>().Take(4).Select(m => m.Name));
+                    void Click(string item) => typeof(ToolStrip).GetMethod("OnItemClicked", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(Ui.Field<ToolStripMenuItem>(body, item)) });
+
+                    Click("mnuSchduleTb");
+                    Assert.Equal("任务进度明细 2 id,orderNum,customName,ImageTotal,imageSchedule,ScheduleValue 66.67 %", progress);
+
+                    Click("mnuLog");
+                    var edit = Application.OpenForms.OfType<LgoinInputText>().Single(m => m.Visible);
+                    Assert.Equal(1, edit.updateflag);
+                    Assert.Equal(dir, Ui.Field<TextBox>(edit, "textBox1").Text);
+                    Assert.Equal(login, Ui.Field<TextBox>(edit, "textBox2").Text);
+                    edit.Close();
+
+                    Click("mnuExit");
+                    Assert.Equal("正在退出...", Ui.Field<ToolStripMenuItem>(body, "mnuExit").Text);
+                    Assert.False(Ui.Field<ToolStripMenuItem>(body, "mnuExit").Enabled);
+                });
+                Thread.Sleep(1500);
+                Assert.Empty(ui.Seen);
+            }
+        }
+    }
+}
