@@ -28,6 +28,8 @@ namespace PCNetStation
         /// </summary>
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
+            this.refreshTimer = new System.Windows.Forms.Timer(this.components);
             this.groupUpload = new System.Windows.Forms.GroupBox();
             this.gridUpload = new System.Windows.Forms.DataGridView();
             this.groupDownload = new System.Windows.Forms.GroupBox();
@@ -67,6 +69,10 @@ namespace PCNetStation
             this.gridDownload.Name = "gridDownload";
             this.gridDownload.ReadOnly = true;
             // 
+            // refreshTimer
+            // 
+            this.refreshTimer.Interval = 500;
+            // 
             // TaskScheduleForm
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
@@ -89,5 +95,6 @@ namespace PCNetStation
         private System.Windows.Forms.DataGridView gridUpload;
         private System.Windows.Forms.GroupBox groupDownload;
         private System.Windows.Forms.DataGridView gridDownload;
+        private System.Windows.Forms.Timer refreshTimer;
     }
 }

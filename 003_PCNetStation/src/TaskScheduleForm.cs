@@ -16,11 +16,21 @@ namespace PCNetStation
         public TaskScheduleForm()
         {
             InitializeComponent();
-            gridUpload.DataSource = updata;
-            gridDownload.DataSource = dndata;
             new TaskScheTableHandler(updata, dndata);
             TaskScheTableHandler.GetUpdatas();
             TaskScheTableHandler.GetDndatas();
+            ShowProgress();
+            refreshTimer.Tick += (s, e) => ShowProgress();
+            refreshTimer.Start();
+        }
+
+        /// <summary>
+        /// 任务在后台线程更新进度表，表格在界面线程定时显示其副本
+        /// </summary>
+        private void ShowProgress()
+        {
+            lock (updata) gridUpload.DataSource = updata.Copy();
+            lock (dndata) gridDownload.DataSource = dndata.Copy();
         }
 
         private static DataTable NewScheduleTable()
