@@ -203,6 +203,11 @@ namespace PCNetStation.Tests
 
             Assert.Equal(1, station.Count("下载", order + " 网页端的下载"));
             Assert.DoesNotContain(PCJobs.SQLite.OrderScheduleDal.GetUploadQueues(), m => m.ConsumerContent == content);
+            // Both messages were acknowledged: none waits in the queue or goes back to it.
+            var factory = new RabbitMQ.Client.ConnectionFactory { HostName = ConfigManager.RabbitmqHost, UserName = "admin", Password = "<rabbitmq-password>", VirtualHost = "CorrectCommonVirtualhost" };
+            using (var connection = factory.CreateConnection())
+            using (var channel = connection.CreateModel())
+                Assert.Equal(0u, channel.QueueDeclarePassive(MqQueueName.connect(station.Login)).MessageCount);
         }
     }
 }

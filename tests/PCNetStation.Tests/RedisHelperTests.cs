@@ -69,6 +69,13 @@ namespace PCNetStation.Tests
         }
 
         [Fact]
+        public void TheApiServerIsOnlineWhenTheConfiguredRedisHostAnswers()
+        {
+            Assert.Equal("127.0.0.1", RedisConnectionHelp.ServerIP);
+            Assert.True(PCJobs.ConfigManager.ApiServerOnline);
+        }
+
+        [Fact]
         public void AFolderGoesUpAndComesBackOverFtp()
         {
             var local = Path.Combine(Path.GetTempPath(), "ftp-" + Guid.NewGuid().ToString("N"));
