@@ -111,6 +111,9 @@ namespace PCNetStation.UiTests
                     Assert.True(File.Exists(Path.Combine(app, "PCUpdate", "PCVersion", "PCNetStationVersion", "2023002", "notes-2023002.txt")));
                     // PCUpdate copied the version folder over the program's and started it again.
                     WaitFor(() => Log(app).Split(new[] { "本机.net环境检查" }, StringSplitOptions.None).Length > 2);
+                    // Under Mono its base folder is the one above the program's (README).
+                    var updateLog = Path.Combine(Path.GetDirectoryName(app), "Log", DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
+                    Assert.Contains("收到更新的参数：PCUpdate/PCVersion/PCNetStationVersion/2023002|PCNetStation.exe", File.ReadAllText(updateLog));
                 }
                 finally
                 {
