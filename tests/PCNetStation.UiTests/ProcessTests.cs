@@ -51,7 +51,14 @@ namespace PCNetStation.UiTests
         private static string RegistryValue(string key, string name)
         {
             var file = Path.Combine("/etc/mono/registry", key, "values.xml");
-            return File.Exists(file) ? System.Xml.Linq.XDocument.Load(file).Root.Elements("value").FirstOrDefault(m => (string)m.Attribute("name") == name)?.Value : null;
+            try
+            {
+                return System.Xml.Linq.XDocument.Load(file).Root.Elements("value").FirstOrDefault(m => (string)m.Attribute("name") == name)?.Value;
+            }
+            catch (Exception e) when (e is IOException || e is System.Xml.XmlException)
+            {
+                return null; // not there yet, or being written
+            }
         }
 
         private static void Stop(string app)
@@ -78,8 +85,8 @@ namespace PCNetStation.UiTests
                 // change; this process keeps its own copy of keys it has opened.
                 var exe = Path.Combine(app, "PCNetStation.exe");
                 WaitFor(() => RegistryValue(@"ClassesRoot/zenberopcnet", "URL Protocol") == exe, 10);
-                Assert.Equal("\"" + exe + "\"", RegistryValue(@"ClassesRoot/zenberopcnet/shell/open/command", ""));
-                Assert.Equal(exe, RegistryValue(@"LocalMachine/software/microsoft/windows/currentversion/run", "zenbeRoPCNet"));
+                WaitFor(() => RegistryValue(@"ClassesRoot/zenberopcnet/shell/open/command", "") == "\"" + exe + "\"", 10);
+                WaitFor(() => RegistryValue(@"LocalMachine/software/microsoft/windows/currentversion/run", "zenbeRoPCNet") == exe, 10);
             }
             finally
             {
