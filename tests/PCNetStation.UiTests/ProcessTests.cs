@@ -99,34 +99,39 @@ namespace PCNetStation.UiTests
         {
             var app = CopyApp("uv" + Guid.NewGuid().ToString("N").Substring(0, 8));
             var host = new Uri("ftp://" + System.Configuration.ConfigurationManager.AppSettings["FtpHost"]);
-            using (var ftp = new FtpClient(host.Host, host.Port, "ftpuser", "<FTP_PASSWORD>"))
+            FtpClient Ftp()
             {
-                ftp.Connect();
-                try
-                {
-                    ftp.Upload(new byte[] { (byte)'2', (byte)'0', (byte)'2', (byte)'3', (byte)'0', (byte)'0', (byte)'2' }, "PCNetStationVersion/version", FtpRemoteExists.Overwrite, true);
-                    ftp.Upload(System.Text.Encoding.UTF8.GetBytes("2023002"), "PCNetStationVersion/2023002/notes-2023002.txt", FtpRemoteExists.Overwrite, true);
-                    ftp.UploadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PCUpdate.exe"), "PCNetStationVersion/2023002/PCUpdate.exe", FtpRemoteExists.Overwrite, true);
+                var client = new FtpClient(host.Host, host.Port, "ftpuser", "<FTP_PASSWORD>");
+                client.Connect();
+                return client;
+            }
+            using (var ftp = Ftp())
+            {
+                ftp.Upload(System.Text.Encoding.UTF8.GetBytes("2023002"), "PCNetStationVersion/2023002/notes-2023002.txt", FtpRemoteExists.Overwrite, true);
+                ftp.UploadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PCUpdate.exe"), "PCNetStationVersion/2023002/PCUpdate.exe", FtpRemoteExists.Overwrite, true);
+                ftp.Upload(System.Text.Encoding.UTF8.GetBytes("2023002"), "PCNetStationVersion/version", FtpRemoteExists.Overwrite, true);
+            }
+            try
+            {
+                Start(app);
+                WaitFor(() => File.Exists(Path.Combine(app, "PCUpdate", "PCVersion", "version")));
+                Thread.Sleep(3000);
+                // 发现新版本 2023002 asks in a message box in the middle of the screen; Enter says Yes.
+                Process.Start("xdotool", "mousemove 640 400 key Return").WaitForExit();
 
-                    Start(app);
-                    WaitFor(() => File.Exists(Path.Combine(app, "PCUpdate", "PCVersion", "version")));
-                    Thread.Sleep(3000);
-                    // 发现新版本 2023002 asks in a message box in the middle of the screen; Enter says Yes.
-                    Process.Start("xdotool", "mousemove 640 400 key Return").WaitForExit();
-
-                    WaitFor(() => File.Exists(Path.Combine(app, "notes-2023002.txt")));
-                    Assert.True(File.Exists(Path.Combine(app, "PCUpdate", "PCVersion", "PCNetStationVersion", "2023002", "notes-2023002.txt")));
-                    // PCUpdate copied the version folder over the program's and started it again.
-                    WaitFor(() => Log(app).Split(new[] { "本机.net环境检查" }, StringSplitOptions.None).Length > 2);
-                    // Under Mono its base folder is the one above the program's (README).
-                    var updateLog = Path.Combine(Path.GetDirectoryName(app), "Log", DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
-                    Assert.Contains("收到更新的参数：PCUpdate/PCVersion/PCNetStationVersion/2023002|PCNetStation.exe", File.ReadAllText(updateLog));
-                }
-                finally
-                {
-                    Stop(app);
-                    ftp.DeleteDirectory("PCNetStationVersion");
-                }
+                WaitFor(() => File.Exists(Path.Combine(app, "notes-2023002.txt")));
+                Assert.True(File.Exists(Path.Combine(app, "PCUpdate", "PCVersion", "PCNetStationVersion", "2023002", "notes-2023002.txt")));
+                // PCUpdate copied the version folder over the program's and started it again.
+                WaitFor(() => Log(app).Split(new[] { "本机.net环境检查" }, StringSplitOptions.None).Length > 2);
+                // Under Mono its base folder is the one above the program's (README).
+                var updateLog = Path.Combine(Path.GetDirectoryName(app), "Log", DateTime.Now.ToString("yyyy-MM-dd") + ".txt");
+                Assert.Contains("收到更新的参数：PCUpdate/PCVersion/PCNetStationVersion/2023002|PCNetStation.exe", File.ReadAllText(updateLog));
+            }
+            finally
+            {
+                Stop(app);
+                // Without its version file the FTP host offers no update to the next start.
+                using (var ftp = Ftp()) ftp.DeleteFile("PCNetStationVersion/version");
             }
         }
     }
