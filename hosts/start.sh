@@ -7,7 +7,7 @@
 set -e
 cd "$(dirname "$0")/.."
 mkdir -p run
-redis-cli -p 6379 ping >/dev/null 2>&1 || redis-server --port 6379 --daemonize yes >/dev/null
+redis-cli -p 6379 ping >/dev/null 2>&1 || redis-server --port 6379 --daemonize yes --save "" --dir "$PWD/run" >/dev/null
 if ! rabbitmqctl status >/dev/null 2>&1; then
   rabbitmq-server -detached >/dev/null 2>&1 || true
   for i in $(seq 1 120); do rabbitmqctl status >/dev/null 2>&1 && break; sleep 1; done
