@@ -3,7 +3,7 @@
 import os, sys
 from pyftpdlib.authorizers import DummyAuthorizer
 from pyftpdlib.handlers import FTPHandler
-from pyftpdlib.servers import FTPServer
+from pyftpdlib.servers import ThreadedFTPServer
 
 root = os.path.abspath(sys.argv[1])
 os.makedirs(root, exist_ok=True)
@@ -12,4 +12,4 @@ authorizer.add_user("ftpuser", "<FTP_PASSWORD>", root, perm="elradfmwMT")
 handler = FTPHandler
 handler.authorizer = authorizer
 handler.passive_ports = range(60000, 60100)
-FTPServer(("127.0.0.1", int(sys.argv[2]) if len(sys.argv) > 2 else 2121), handler).serve_forever()
+ThreadedFTPServer(("127.0.0.1", int(sys.argv[2]) if len(sys.argv) > 2 else 2121), handler).serve_forever()
