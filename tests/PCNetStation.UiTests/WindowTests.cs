@@ -107,6 +107,31 @@ namespace PCNetStation.UiTests
         }
 
         [Fact]
+        public void ASecondStartWhileOneRunsOnlySaysSo()
+        {
+            // Under Mono the named mutex is shared within a process only (README), so the running
+            // instance is a holder in this process.
+            var log = AppDomain.CurrentDomain.BaseDirectory + "Log/" + DateTime.Now.ToString("yyyy-MM-dd") + ".txt";
+            int Starts() => File.Exists(log) ? File.ReadAllText(log).Split(new[] { "管理员身份启动" }, StringSplitOptions.None).Length : 0;
+            var before = Starts();
+            using (var running = new Mutex(true, "PCNetStation", out var created))
+            using (var ui = new Ui((form, u) => u.Answer(form, DialogResult.OK)))
+            {
+                Assert.True(created);
+                var main = typeof(frmBody).Assembly.GetType("PCNetStation.Program").GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+                var watch = Stopwatch.StartNew();
+                Ui.Run(() => main.Invoke(null, new object[] { new string[0] }));
+
+                // It only says so (a box that a quit left by an earlier window may close at once),
+                // waits and returns, without starting.
+                Assert.True(watch.ElapsedMilliseconds >= 4000);
+                Assert.All(ui.Seen, m => Assert.Equal(": 应用程序已经在运行中...", m));
+                Assert.Equal(before, Starts());
+                Assert.Empty(Application.OpenForms.OfType<frmBody>());
+            }
+        }
+
+        [Fact]
         public void TheTrayMenuShowsTheUserAndOpensItsWindows()
         {
             var dir = NewDir();
