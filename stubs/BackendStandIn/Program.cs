@@ -21,10 +21,8 @@ var orders = new ConcurrentDictionary<string, Order>();
 var files = new ConcurrentDictionary<long, StoredFile>();
 var fileLists = new ConcurrentDictionary<string, List<long>>();
 var tokens = new ConcurrentDictionary<string, DateTime>();
-var jobDetails = new ConcurrentDictionary<string, int>();
 var events = new ConcurrentQueue<JsonNode>();
 long nextId = 100000;
-object gate = new();
 
 void Seed(JsonNode node)
 {
@@ -228,8 +226,8 @@ app.MapPost("/api/CorrectTask/UploadFineImageInfo", async (HttpRequest r) =>
 app.MapPost("/api/HPWebApi/PostUpdateJobDtlStatus", async (HttpRequest r) =>
 {
     var b = await Body(r);
-    jobDetails[S(b, "OriginOrderNum") ?? ""] = int.Parse(S(b, "OrderProcedureValue") ?? "0");
-    if (Find(S(b, "OriginOrderNum")) is Order o) lock (o) o.job_detail_status = jobDetails[S(b, "OriginOrderNum")!];
+    var status = int.Parse(S(b, "OrderProcedureValue") ?? "0");
+    if (Find(S(b, "OriginOrderNum")) is Order o) lock (o) o.job_detail_status = status;
     return Api(true);
 });
 
@@ -317,9 +315,9 @@ sign.MapPost("/listFile/getFileByKey", async (HttpRequest r) =>
     var b = await Body(r);
     return Fs(files.Values.Where(m => m.fileId.ToString() == S(b, "ossKey")).Select(Record).ToList());
 });
-object SetState(IEnumerable<StoredFile> list, string? state) { var l = list.ToList(); foreach (var f in l) if (int.TryParse(state, out var s)) f.state = s; return l.Select(Son).ToList(); }
+List<object> SetState(IEnumerable<StoredFile> list, string? state) { var l = list.ToList(); foreach (var f in l) if (int.TryParse(state, out var s)) f.state = s; return l.Select(Son).ToList(); }
 sign.MapPost("/dealFile/updateStateByIds", async (HttpRequest r) =>
-    Fs((await Body(r)).AsArray().SelectMany(m => SetState(FileOf(m!) is StoredFile f ? new[] { f } : new StoredFile[0], S(m, "state")) as IEnumerable<object> ?? new object[0]).ToList()));
+    Fs((await Body(r)).AsArray().SelectMany(m => SetState(FileOf(m!) is StoredFile f ? new[] { f } : new StoredFile[0], S(m, "state"))).ToList()));
 sign.MapPost("/dealFile/updateStateByListNo", async (HttpRequest r) =>
 {
     var b = await Body(r);

@@ -31,13 +31,21 @@ create table if not exists tbDownFileQueue (Id integer primary key autoincrement
                 using (var cmd = conn.CreateCommand())
                 {
                     conn.Open();
-                    cmd.CommandText = sql;
-                    for (int i = 0; args != null && i < args.Length; i++)
-                    {
-                        cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
-                    }
+                    Bind(cmd, sql, args);
                     return action(cmd);
                 }
+            }
+        }
+
+        /// <summary>
+        /// args 依次作为 @p0、@p1… 参数
+        /// </summary>
+        private static void Bind(SQLiteCommand cmd, string sql, object[] args)
+        {
+            cmd.CommandText = sql;
+            for (int i = 0; args != null && i < args.Length; i++)
+            {
+                cmd.Parameters.AddWithValue("@p" + i, args[i] ?? DBNull.Value);
             }
         }
 
@@ -59,11 +67,7 @@ create table if not exists tbDownFileQueue (Id integer primary key autoincrement
                         {
                             using (var cmd = conn.CreateCommand())
                             {
-                                cmd.CommandText = sql;
-                                for (int i = 0; i < props.Length; i++)
-                                {
-                                    cmd.Parameters.AddWithValue("@p" + i, props[i].GetValue(item) ?? DBNull.Value);
-                                }
+                                Bind(cmd, sql, props.Select(m => m.GetValue(item)).ToArray());
                                 cmd.ExecuteNonQuery();
                             }
                         }
