@@ -49,13 +49,10 @@ namespace PCNetStation
         private void CloseWin()
         {
             string infoMessage = "保存成功！";
+            bool isExit = updateflag == 1;
             if (updateflag == 1)
             {
                 infoMessage = "修改成功，请手动启动程序！";
-                Task.Delay(3000).ContinueWith((t) =>
-                {
-                    Application.Exit();
-                });
             }
             if (updateflag == 0)
             {
@@ -67,17 +64,24 @@ namespace PCNetStation
             if (dr == DialogResult.OK)
             {
             }
+            //提示关闭后再退出：提示框开着时退出，Mono 下提示框的消息循环会收走退出消息
+            if (isExit)
+            {
+                Task.Delay(3000).ContinueWith((t) =>
+                {
+                    Application.Exit();
+                }, TaskScheduler.FromCurrentSynchronizationContext());
+            }
         }
 
         private void LgoinInputText_FormClosed(object sender, FormClosedEventArgs e)
         {
-            if (updateflag == 0)
+            Task.Delay(1000).ContinueWith((t) =>
             {
-                Task.Delay(1000).ContinueWith((t) =>
-                {
+                //保存后 updateflag 已为 1，不退出
+                if (updateflag == 0)
                     Application.Exit();
-                });
-            }
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private void LgoinInputText_Load(object sender, EventArgs e)

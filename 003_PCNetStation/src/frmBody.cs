@@ -60,7 +60,7 @@ namespace PCNetStation
             Task.Delay(1000).ContinueWith((t) =>
             {
                 Application.Exit();
-            });
+            }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
         private bool bBusy = false;
@@ -109,9 +109,13 @@ namespace PCNetStation
         }
         public void FormInit()
         {
-
+            //首次运行时本窗体不显示，创建句柄后定时器才能切换到界面线程
+            if (!IsHandleCreated)
+                CreateHandle();
             ni.Visible = true;
             ni.Icon = Resources.ico3;
+            //消息循环结束时移除托盘图标（Mono 的托盘图标不随窗体释放，进程结束时再移除会出错）
+            Application.ThreadExit += (s, e) => ni.Visible = false;
             ni.BalloonTipClicked += new EventHandler(NotifyIcon1_BalloonTipClicked);
             mnuVersion.Text = "当前版本: " + ConfigManager.CurrentVersion;
             mnuUserLogin.Text = "当前用户: " + ConfigManager.RetoucherID;
@@ -213,6 +217,8 @@ namespace PCNetStation
             {
                 tmrAnim = new System.Timers.Timer(500);
                 tmrAnim.Interval = 500;
+                //托盘图标在界面线程上切换
+                tmrAnim.SynchronizingObject = this;
                 tmrAnim.Elapsed += TmrAnim_Elapsed;
                 tmrAnim.Enabled = true;
             }
@@ -305,6 +311,9 @@ namespace PCNetStation
                 if (helper.DirectoryExists(directory) && helper.FileExists(versionFile))
                 {
                     string localVersionPath = Path.Combine(Directory.GetCurrentDirectory(), "PCUpdate", "PCVersion", "version");
+                    //下载会续传已有的文件，先删除上次的版本文件，每次都读取服务器上的版本
+                    if (File.Exists(localVersionPath))
+                        File.Delete(localVersionPath);
                     var status = helper.DownloadFile(localVersionPath, versionFile);
                     if (status != FtpStatus.Success)
                     {

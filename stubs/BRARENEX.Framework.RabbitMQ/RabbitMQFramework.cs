@@ -37,9 +37,11 @@ namespace BRARENEX.Framework.RabbitMQ
                 AutomaticRecoveryEnabled = true
             };
             var connection = factory.CreateConnection(Hosts.ToList());
-            // Closed when its application domain is unloaded, whose threads can't end while one
-            // still reads from the broker.
-            AppDomain.CurrentDomain.DomainUnload += (s, e) => connection.Abort();
+            // Closed when its application domain is unloaded or its process exits: under Mono
+            // their threads can't end while one still reads from the broker.
+            EventHandler abort = (s, e) => connection.Abort();
+            AppDomain.CurrentDomain.DomainUnload += abort;
+            AppDomain.CurrentDomain.ProcessExit += abort;
             return connection;
         }
     }

@@ -55,17 +55,21 @@ namespace PCNetStation.Tests
         }
 
         [Fact]
-        public void APublishedMessageReachesTheSubscriber()
+        public void APublishedMessageReachesTheSubscriberUntilItUnsubscribes()
         {
             var channel = NewKey();
             var redis = new RedisServer();
             var received = new ManualResetEventSlim();
             string message = null;
-            redis.SubscribeAsync(channel, m => { message = m; received.Set(); }).GetAwaiter().GetResult();
+            Action<string> handler = m => { message = m; received.Set(); };
+            redis.SubscribeAsync(channel, handler).GetAwaiter().GetResult();
 
             Assert.Equal(1, redis.Publish(channel, "hello"));
             Assert.True(received.Wait(5000));
             Assert.Equal("hello", message);
+
+            redis.UnsubscribeAsync(channel, handler).GetAwaiter().GetResult();
+            Assert.Equal(0, redis.Publish(channel, "again"));
         }
 
         [Fact]

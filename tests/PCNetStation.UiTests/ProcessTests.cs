@@ -26,10 +26,15 @@ namespace PCNetStation.UiTests
             return app;
         }
 
-        private static Process Start(string app)
+        /// <summary>
+        /// Starts the program in a process group of its own, which PCUpdate and the program it
+        /// starts again join too.
+        /// </summary>
+        private static Process Start(string app, string display = null)
         {
-            var info = new ProcessStartInfo("mono", "PCNetStation.exe") { WorkingDirectory = app, UseShellExecute = false, RedirectStandardOutput = true };
+            var info = new ProcessStartInfo("setsid", "mono PCNetStation.exe") { WorkingDirectory = app, UseShellExecute = false, RedirectStandardOutput = true };
             info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (display != null) info.EnvironmentVariables["DISPLAY"] = display;
             var process = Process.Start(info);
             process.OutputDataReceived += (s, e) => { };
             process.BeginOutputReadLine();
@@ -61,18 +66,22 @@ namespace PCNetStation.UiTests
             }
         }
 
-        private static void Stop(string app)
+        /// <summary>
+        /// Ends the process started and its group.
+        /// </summary>
+        private static void Stop(Process process)
         {
-            Process.Start("pkill", "-f " + Path.GetDirectoryName(app)).WaitForExit();
+            Process.Start(new ProcessStartInfo("kill", "-KILL -- -" + process.Id) { UseShellExecute = false, RedirectStandardError = true }).WaitForExit();
+            process.WaitForExit(10000);
         }
 
         [Fact]
         public void TheStartChecksTheRuntimeAndRegistersTheProgram()
         {
             var app = CopyApp("up" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var process = Start(app);
             try
             {
-                var process = Start(app);
                 WaitFor(() => Log(app).Contains("注册表设置开机启动成功"));
                 Thread.Sleep(1000);
 
@@ -90,7 +99,36 @@ namespace PCNetStation.UiTests
             }
             finally
             {
-                Stop(app);
+                Stop(process);
+            }
+        }
+
+        [Fact]
+        public void ExitInTheTrayMenuEndsTheProgram()
+        {
+            // A display of its own with a system tray (README), so that the program's icon is the
+            // only one: bottom right of the screen, its menu above it with 退出 last.
+            var screen = Process.Start("Xvfb", ":98 -screen 0 1280x800x24");
+            Thread.Sleep(1000);
+            var tray = Process.Start(new ProcessStartInfo("trayer", "--edge bottom --align right --widthtype pixel --width 120 --height 32") { UseShellExecute = false, EnvironmentVariables = { ["DISPLAY"] = ":98" } });
+            var app = CopyApp("ux" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var process = Start(app, ":98");
+            void Mouse(string action) => Process.Start(new ProcessStartInfo("xdotool", "mousemove " + action) { UseShellExecute = false, EnvironmentVariables = { ["DISPLAY"] = ":98" } }).WaitForExit();
+            try
+            {
+                WaitFor(() => Log(app).Contains("注册表设置开机启动成功"));
+                Thread.Sleep(1000);
+                Mouse("1266 784 click 3");
+                Thread.Sleep(1500);
+                Mouse("1200 771 click 1");
+
+                Assert.True(process.WaitForExit(15000));
+            }
+            finally
+            {
+                Stop(process);
+                tray.Kill();
+                screen.Kill();
             }
         }
 
@@ -111,10 +149,13 @@ namespace PCNetStation.UiTests
                 ftp.UploadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PCUpdate.exe"), "PCNetStationVersion/2023002/PCUpdate.exe", FtpRemoteExists.Overwrite, true);
                 ftp.Upload(System.Text.Encoding.UTF8.GetBytes("2023002"), "PCNetStationVersion/version", FtpRemoteExists.Overwrite, true);
             }
+            // The version file of an earlier check, as long as the new one, is read again.
+            Directory.CreateDirectory(Path.Combine(app, "PCUpdate", "PCVersion"));
+            File.WriteAllText(Path.Combine(app, "PCUpdate", "PCVersion", "version"), "2023001");
+            var process = Start(app);
             try
             {
-                Start(app);
-                WaitFor(() => File.Exists(Path.Combine(app, "PCUpdate", "PCVersion", "version")));
+                WaitFor(() => { try { return File.ReadAllText(Path.Combine(app, "PCUpdate", "PCVersion", "version")) == "2023002"; } catch (IOException) { return false; } });
                 Thread.Sleep(3000);
                 // 发现新版本 2023002 asks in a message box in the middle of the screen; Enter says Yes.
                 Process.Start("xdotool", "mousemove 640 400 key Return").WaitForExit();
@@ -129,7 +170,7 @@ namespace PCNetStation.UiTests
             }
             finally
             {
-                Stop(app);
+                Stop(process);
                 // Without its version file the FTP host offers no update to the next start.
                 using (var ftp = Ftp()) ftp.DeleteFile("PCNetStationVersion/version");
             }

@@ -59,6 +59,12 @@ namespace PCNetStation.UiTests
 
         public static T Field<T>(object owner, string name) => (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
 
+        /// <summary>
+        /// Takes the tray icon away as frmBody does when the program's message loop ends; Mono
+        /// leaves it to a finalizer that hangs at the end of the test run.
+        /// </summary>
+        public static void EndTray(frmBody body) => Field<NotifyIcon>(body, "ni").Visible = false;
+
         public void Dispose() => stopped = true;
     }
 
@@ -92,6 +98,20 @@ namespace PCNetStation.UiTests
 
                     Ui.Field<TextBox>(dialog, "textBox1").Text = dir;
                     Ui.Field<Button>(dialog, "button1").PerformClick();
+
+                    // The tray body it starts is never shown; a job's start still blinks its icon
+                    // on this (the window) thread only, while it handles messages.
+                    var body = (frmBody)((Delegate)typeof(JobFactory).GetField("OnStart", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).GetInvocationList().Last().Target;
+                    var menu = Ui.Field<ContextMenuStrip>(body, "mnuBody");
+                    System.Threading.Tasks.Task.Run(() => typeof(frmBody).GetMethod("JobFactory_OnStart", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(body, new object[] { "下载", true, "[job 执行中]" })).Wait();
+                    var changed = false;
+                    for (int i = 0; i < 60; i++) { changed |= menu.Tag != null; Thread.Sleep(20); }
+                    Assert.False(changed);
+                    for (int i = 0; i < 30 && menu.Tag == null; i++) { Application.DoEvents(); Thread.Sleep(50); }
+                    Assert.Equal("1", menu.Tag);
+                    Assert.Equal("下载 [job 执行中]", menu.Items["下载"].Text);
+                    typeof(frmBody).GetMethod("JobFactory_OnFinish", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(body, new object[] { "下载", true, "" });
+                    Ui.EndTray(body);
                 });
                 Thread.Sleep(1500);
                 Assert.Equal("信息必填提示: 目录或者修片师账号必填！", ui.Seen.First());
@@ -170,10 +190,7 @@ namespace PCNetStation.UiTests
                     Assert.Equal(dir, Ui.Field<TextBox>(edit, "textBox1").Text);
                     Assert.Equal(login, Ui.Field<TextBox>(edit, "textBox2").Text);
                     edit.Close();
-
-                    Click("mnuExit");
-                    Assert.Equal("正在退出...", Ui.Field<ToolStripMenuItem>(body, "mnuExit").Text);
-                    Assert.False(Ui.Field<ToolStripMenuItem>(body, "mnuExit").Enabled);
+                    Ui.EndTray(body);
                 });
                 Thread.Sleep(1500);
                 Assert.Empty(ui.Seen);

@@ -78,7 +78,7 @@ namespace PCJobs
                     originImages = getcPhoreResult.data?[0].originImages,
                 };
                 DownloadFile file = new DownloadFile(bm);
-                file.Download("初修", false);
+                file.Download("初修图", false);
 
                 // The new count is local images plus those just returned; for example, 3 local and
                 // 5 returned reports 8.

@@ -16,6 +16,7 @@ namespace RedisHelper
     public class RedisServer
     {
         private ConnectionMultiplexer _conn;
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<(string, Action<string>), Action<RedisChannel, RedisValue>> _subscriptions = new System.Collections.Concurrent.ConcurrentDictionary<(string, Action<string>), Action<RedisChannel, RedisValue>>();
         public string CustomKey;
 
         private int DbNum { get; }
@@ -983,20 +984,19 @@ namespace RedisHelper
             ISubscriber sub = GetSubClient();
             // The channel argument is dropped, and the handler receives only the message payload
             // converted to string.
-            await sub.SubscribeAsync(channel, (cnl, message) =>
+            await sub.SubscribeAsync(channel, _subscriptions.GetOrAdd((channel, handler), key => (cnl, message) =>
             {
                 handler((string)message);
-            });
+            }));
         }
 
         public async Task UnsubscribeAsync(string channel, Action<string> handler)
         {
             ISubscriber sub = GetSubClient();
-            // A new delegate is built here and passed along with the channel name.
-            await sub.UnsubscribeAsync(channel, (cnl, message) =>
-            {
-                handler((string)message);
-            });
+            // The delegate that SubscribeAsync handed over for this channel and handler is the one
+            // to remove.
+            if (_subscriptions.TryRemove((channel, handler), out var subscribed))
+                await sub.UnsubscribeAsync(channel, subscribed);
         }
 
         #endregion
