@@ -180,13 +180,19 @@ office.MapPost("/GetGalsavanPhotos", async (HttpRequest r) =>
 office.MapPost("/GetFinePhotos", async (HttpRequest r) =>
 {
     var b = await Body(r);
-    return WithOrder(b, o => new
+    return WithOrder(b, o =>
     {
-        o.order_num, origin_order_no = o.origin_order_num, o.customer_name,
-        originImages = o.fine_images.Select(m => ImageInfo(r, m)).Concat(o.registered_fine.Select(m => (object)new
+        // A registered fine image stands in place of the seeded one of its name, the latest of a
+        // name in place of the earlier ones.
+        var registered = o.registered_fine.GroupBy(m => Path.GetFileNameWithoutExtension(m.FileName) ?? "").ToDictionary(g => g.Key, g => g.Last());
+        return new
         {
-            file_id = m.FileId, file_name = Path.GetFileNameWithoutExtension(m.FileName), original_file_name = m.OriginalFileName, file_path = m.FileURL, file_ext = Path.GetExtension(m.FileName).TrimStart('.')
-        })).ToList()
+            o.order_num, origin_order_no = o.origin_order_num, o.customer_name,
+            originImages = o.fine_images.Where(m => !registered.ContainsKey(m.file_name)).Select(m => ImageInfo(r, m)).Concat(registered.Values.Select(m => (object)new
+            {
+                file_id = m.FileId, file_name = Path.GetFileNameWithoutExtension(m.FileName), original_file_name = m.OriginalFileName, file_path = m.FileURL, file_ext = Path.GetExtension(m.FileName).TrimStart('.')
+            })).ToList()
+        };
     });
 });
 office.MapPost("/UploadImageZD", async (HttpRequest r) =>
@@ -274,7 +280,7 @@ sign.MapPost("/upload/copyFileById", async (HttpRequest r) =>
 sign.MapPost("/upload/copyFileByMd5", async (HttpRequest r) =>
 {
     var b = await Body(r);
-    var f = files.Values.FirstOrDefault(m => m.md5 == S(b, "md5"));
+    var f = files.Values.FirstOrDefault(m => m.md5 == S(b, "md5") && m.size.ToString() == S(b, "size"));
     return f == null ? FsFail(404, "文件不存在") : Fs(Record(Store(r, File.ReadAllBytes(f.path), S(b, "fileName") ?? f.fileName, b)));
 });
 sign.MapPost("/fileRel/createFileList", async (HttpRequest r) =>
@@ -306,7 +312,7 @@ sign.MapPost("/listFile/getThumbnailById", async (HttpRequest r) => FileOf(await
 sign.MapPost("/listFile/getFileByListNo", async (HttpRequest r) =>
 {
     var b = await Body(r);
-    var all = ListOf(S(b, "fileListNo")).Select(m => files[m]).Where(m => S(b, "type") is not { } t || t == "0" || m.type.ToString() == t).ToList();
+    var all = ListOf(S(b, "fileListNo")).Select(m => files[m]).Where(m => OfType(m, S(b, "type"))).ToList();
     int pageNo = int.TryParse(S(b, "pageNo"), out var pn) && pn > 0 ? pn : 1, pageSize = int.TryParse(S(b, "pageSize"), out var ps) && ps > 0 ? ps : 1000;
     return Fs(new { totalCount = all.Count, pageSize, totalPage = (all.Count + pageSize - 1) / pageSize, currPage = pageNo, list = all.Skip((pageNo - 1) * pageSize).Take(pageSize).Select(Record).ToList() });
 });
@@ -315,13 +321,15 @@ sign.MapPost("/listFile/getFileByKey", async (HttpRequest r) =>
     var b = await Body(r);
     return Fs(files.Values.Where(m => m.fileId.ToString() == S(b, "ossKey")).Select(Record).ToList());
 });
+// Type 5 is all types, as is a type left out (0).
+bool OfType(StoredFile f, string? type) => type is null or "0" or "5" || f.type.ToString() == type;
 List<object> SetState(IEnumerable<StoredFile> list, string? state) { var l = list.ToList(); foreach (var f in l) if (int.TryParse(state, out var s)) f.state = s; return l.Select(Son).ToList(); }
 sign.MapPost("/dealFile/updateStateByIds", async (HttpRequest r) =>
     Fs((await Body(r)).AsArray().SelectMany(m => SetState(FileOf(m!) is StoredFile f ? new[] { f } : new StoredFile[0], S(m, "state"))).ToList()));
 sign.MapPost("/dealFile/updateStateByListNo", async (HttpRequest r) =>
 {
     var b = await Body(r);
-    return Fs(SetState(ListOf(S(b, "fileListNo")).Select(m => files[m]), S(b, "state")));
+    return Fs(SetState(ListOf(S(b, "fileListNo")).Select(m => files[m]).Where(m => OfType(m, S(b, "type"))), S(b, "state")));
 });
 sign.MapPost("/dealFdealMsgile/synchStateByIds", async (HttpRequest r) => FileOf(await Body(r)) is StoredFile f ? Fs(new[] { Son(f) }) : FsFail(404, "文件不存在"));
 sign.MapPost("/dealFdealMsgile/synchStateByListNo", async (HttpRequest r) => Fs(ListOf(S(await Body(r), "fileListNo")).Select(m => Son(files[m])).ToList()));

@@ -115,8 +115,9 @@ namespace PCNetStation.Tests
             Backend.Seed(order, "40", 2);
             var folder = station.OrderDir(order, "文件上传", "精修上传");
             Directory.CreateDirectory(folder);
-            File.WriteAllBytes(Path.Combine(folder, order + "-1.jpg"), Backend.Image("fine1.jpg"));
-            File.WriteAllBytes(Path.Combine(folder, "IMG_02.jpg"), Backend.Image("fine2.jpg"));
+            // Fine images other than the ones the order was seeded with.
+            File.WriteAllBytes(Path.Combine(folder, order + "-1.jpg"), Backend.Image("rough1.jpg"));
+            File.WriteAllBytes(Path.Combine(folder, "IMG_02.jpg"), Backend.Image("rough2.jpg"));
             station.Send(MqQueueEnum.jingxiuupload, new JingXiuInfo
             {
                 EndInfo = new EndInfoModel
@@ -135,9 +136,11 @@ namespace PCNetStation.Tests
             Assert.Equal("70", (string)state["order_state"]);
             Assert.Equal("50", (string)state["procedure_value"]);
 
-            // The notice to the retoucher (this PC) runs its jingxiudownload job.
+            // The notice to the retoucher (this PC) runs its jingxiudownload job, which brings back
+            // the uploaded images in place of the seeded ones.
             station.WaitDone("下载", order + " 精修图");
-            Assert.Equal(Backend.Image("fine2.jpg"), File.ReadAllBytes(station.OrderDir(order, "文件下载", "精修图", order + "-2.jpg")));
+            Assert.Equal(Backend.Image("rough1.jpg"), File.ReadAllBytes(station.OrderDir(order, "文件下载", "精修图", order + "-1.jpg")));
+            Assert.Equal(Backend.Image("rough2.jpg"), File.ReadAllBytes(station.OrderDir(order, "文件下载", "精修图", order + "-2.jpg")));
         }
 
         [Fact]
