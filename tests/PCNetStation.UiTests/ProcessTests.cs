@@ -135,6 +135,8 @@ namespace PCNetStation.UiTests
         [Fact]
         public void ANewerVersionOnTheFtpHostIsDownloadedAndHandedToPCUpdate()
         {
+            // FluentFTP's net45 build ends the program under Mono now and then (Directory.Build.props).
+            Assert.StartsWith(".NETStandard", typeof(FtpClient).Assembly.GetCustomAttributes(false).OfType<System.Runtime.Versioning.TargetFrameworkAttribute>().Single().FrameworkName);
             var app = CopyApp("uv" + Guid.NewGuid().ToString("N").Substring(0, 8));
             var host = new Uri("ftp://" + System.Configuration.ConfigurationManager.AppSettings["FtpHost"]);
             FtpClient Ftp()
@@ -146,7 +148,6 @@ namespace PCNetStation.UiTests
             using (var ftp = Ftp())
             {
                 ftp.Upload(System.Text.Encoding.UTF8.GetBytes("2023002"), "PCNetStationVersion/2023002/notes-2023002.txt", FtpRemoteExists.Overwrite, true);
-                ftp.UploadFile(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PCUpdate.exe"), "PCNetStationVersion/2023002/PCUpdate.exe", FtpRemoteExists.Overwrite, true);
                 ftp.Upload(System.Text.Encoding.UTF8.GetBytes("2023002"), "PCNetStationVersion/version", FtpRemoteExists.Overwrite, true);
             }
             // The version file of an earlier check, as long as the new one, is read again.
