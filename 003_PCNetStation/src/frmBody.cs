@@ -176,23 +176,29 @@ namespace PCNetStation
         }
         private void JobFactory_OpenScheForm()
         {
+            //任务在后台线程上打开进度窗口：窗口在界面线程上显示，不另开消息循环（Mono 下两个线程各有窗口会互相卡住，在对话框的消息循环里退出时主循环不结束）
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Action(JobFactory_OpenScheForm));
+                return;
+            }
             if (scheduleForm == null)
             {
                 scheduleForm = new TaskScheduleForm();
                 scheduleForm.StartPosition = FormStartPosition.CenterScreen;
-                scheduleForm.ShowDialog();
+                scheduleForm.Show();
             }
             else
             {
                 if (scheduleForm.IsDisposed)
                 {
                     scheduleForm = new TaskScheduleForm();
-                    scheduleForm.ShowDialog();
+                    scheduleForm.Show();
                 }
                 else if (scheduleForm.Visible == false)
                 {
                     scheduleForm = new TaskScheduleForm();
-                    scheduleForm.ShowDialog();
+                    scheduleForm.Show();
                 }
                 else
                 {

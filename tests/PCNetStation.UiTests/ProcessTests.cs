@@ -107,7 +107,7 @@ namespace PCNetStation.UiTests
         public void ExitInTheTrayMenuEndsTheProgram()
         {
             // A display of its own with a system tray (README), so that the program's icon is the
-            // only one: bottom right of the screen, its menu above it with 退出 last.
+            // only one: bottom right of the screen, its menu above it with 任务进度明细 and 退出.
             var screen = Process.Start("Xvfb", ":98 -screen 0 1280x800x24");
             Thread.Sleep(1000);
             var tray = Process.Start(new ProcessStartInfo("trayer", "--edge bottom --align right --widthtype pixel --width 120 --height 32") { UseShellExecute = false, EnvironmentVariables = { ["DISPLAY"] = ":98" } });
@@ -118,6 +118,11 @@ namespace PCNetStation.UiTests
             {
                 WaitFor(() => Log(app).Contains("注册表设置开机启动成功"));
                 Thread.Sleep(1000);
+                // 退出 while the progress window is open.
+                Mouse("1266 784 click 3");
+                Thread.Sleep(1500);
+                Mouse("1140 727 click 1");
+                Thread.Sleep(2000);
                 Mouse("1266 784 click 3");
                 Thread.Sleep(1500);
                 Mouse("1200 771 click 1");

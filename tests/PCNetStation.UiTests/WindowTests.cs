@@ -182,6 +182,9 @@ namespace PCNetStation.UiTests
                         .Invoke(menu, new object[] { new ToolStripItemClickedEventArgs(Ui.Field<ToolStripMenuItem>(body, item)) });
 
                     Click("mnuSchduleTb");
+                    // The window has no message loop of its own: this thread's messages show it.
+                    for (int i = 0; i < 100 && progress == null; i++) { Application.DoEvents(); Thread.Sleep(50); }
+                    Application.DoEvents();
                     Assert.Equal("任务进度明细 2 id,orderNum,customName,ImageTotal,imageSchedule,ScheduleValue 66.67 %", progress);
 
                     Click("mnuLog");
