@@ -99,12 +99,12 @@ namespace BRARENEX.Framework.FileServerWebHelper
         /// <summary>
         /// 通过fileid修改文件所在的文件夹的状态
         /// </summary>
-        public static string synchStateByIds { get; set; } = "/sign/file/dealFdealMsgile/synchStateByIds";
+        public static string synchStateByIds { get; set; } = "/sign/file/dealFile/synchStateByIds";
 
         /// <summary>
         /// 通过listNo修改文件所在的文件夹的状态
         /// </summary>
-        public static string synchStateByListNo { get; set; } = "/sign/file/dealFdealMsgile/synchStateByListNo";
+        public static string synchStateByListNo { get; set; } = "/sign/file/dealFile/synchStateByListNo";
 
         #endregion
     }

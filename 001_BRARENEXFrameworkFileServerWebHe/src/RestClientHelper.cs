@@ -80,9 +80,8 @@ namespace BRARENEX.Framework.FileServerWebHelper
         /// </summary>
         public void DownloadData(string resource, string savePath)
         {
-            // OpenWrite does not truncate, so an existing longer file keeps its trailing bytes
-            // after a shorter download.
-            using (var writer = File.OpenWrite(savePath))
+            // Create truncates an existing file, so no old bytes are left after a shorter download.
+            using (var writer = File.Create(savePath))
             {
                 var request = new RestRequest(resource);
                 request.ResponseWriter = (responseStream) =>

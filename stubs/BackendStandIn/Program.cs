@@ -331,8 +331,8 @@ sign.MapPost("/dealFile/updateStateByListNo", async (HttpRequest r) =>
     var b = await Body(r);
     return Fs(SetState(ListOf(S(b, "fileListNo")).Select(m => files[m]).Where(m => OfType(m, S(b, "type"))), S(b, "state")));
 });
-sign.MapPost("/dealFdealMsgile/synchStateByIds", async (HttpRequest r) => FileOf(await Body(r)) is StoredFile f ? Fs(new[] { Son(f) }) : FsFail(404, "文件不存在"));
-sign.MapPost("/dealFdealMsgile/synchStateByListNo", async (HttpRequest r) => Fs(ListOf(S(await Body(r), "fileListNo")).Select(m => Son(files[m])).ToList()));
+sign.MapPost("/dealFile/synchStateByIds", async (HttpRequest r) => FileOf(await Body(r)) is StoredFile f ? Fs(new[] { Son(f) }) : FsFail(404, "文件不存在"));
+sign.MapPost("/dealFile/synchStateByListNo", async (HttpRequest r) => Fs(ListOf(S(await Body(r), "fileListNo")).Select(m => Son(files[m])).ToList()));
 
 app.Run();
 

@@ -43,7 +43,7 @@ namespace PCNetStation.Tests
         }
 
         [Fact]
-        public void HashGetOfAMissingFieldIsDefault()
+        public void AMissingFieldOrAnEmptyListReadsAsDefault()
         {
             var key = NewKey();
             var redis = new RedisServer();
@@ -52,6 +52,16 @@ namespace PCNetStation.Tests
             Assert.Equal(5, redis.HashGet<int>(key, "a").GetAwaiter().GetResult());
             Assert.Equal(0, redis.HashGet<int>(key, "missing").GetAwaiter().GetResult());
             Assert.Null(redis.HashGet<string>(NewKey(), "a").GetAwaiter().GetResult());
+            Assert.Null(redis.ListLeftPop<string>(NewKey()).GetAwaiter().GetResult());
+            Assert.Equal(0, redis.ListLeftPop<int>(NewKey(), asy: false).GetAwaiter().GetResult());
+        }
+
+        [Fact]
+        public void JsonObjectTextIsToldFromOtherText()
+        {
+            var redis = new RedisServer();
+            Assert.True(redis.IsJson("{\"OrderNum\":\"A1\",\"Count\":2}"));
+            Assert.False(redis.IsJson("A1"));
         }
 
         [Fact]
@@ -100,6 +110,14 @@ namespace PCNetStation.Tests
             Assert.Equal(new[] { "a.txt", "b.txt" }, files);
             Assert.Equal(FluentFTP.FtpStatus.Success, ftp.DownloadFile(back + "/single.txt", remote + "/a.txt"));
             Assert.Equal("a", File.ReadAllText(back + "/single.txt"));
+
+            // Transfers on several threads at once each keep their own connection.
+            System.Threading.Tasks.Parallel.For(0, 8, i => Assert.Equal(FluentFTP.FtpStatus.Success, ftp.DownloadFile(back + "/p" + i + ".txt", remote + "/sub/b.txt")));
+            Assert.All(Enumerable.Range(0, 8), i => Assert.Equal("b", File.ReadAllText(back + "/p" + i + ".txt")));
+
+            // A host that can't be reached is reported as such.
+            var down = new FtpClientHelper("127.0.0.1:1");
+            Assert.IsType<System.Net.Sockets.SocketException>(Record.Exception(() => down.FileExists(remote + "/a.txt")));
         }
     }
 }

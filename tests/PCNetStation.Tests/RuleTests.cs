@@ -8,6 +8,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -227,6 +228,54 @@ namespace PCNetStation.Tests
 
             Assert.Equal("", RedisHelper.Common.GetMD5HashFromFile(Path.Combine(dir, "none"), out var length));
             Assert.Equal(0, length);
+            // A file that another reader holds open is still hashed.
+            var held = Path.Combine(dir, "held.jpg");
+            File.WriteAllText(held, "held");
+            using (new FileStream(held, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.NotEqual("", RedisHelper.Common.GetMD5HashFromFile(held, out length));
+            Assert.Equal(4, length);
+        }
+
+        [Fact]
+        public void FailedTasksDoNotCountAgainstTheTaskLimit()
+        {
+            var tasks = new List<Task>();
+            for (int i = 0; i < 2; i++) RedisHelper.Common.MultiTaskExcute(tasks, 2, () => throw new System.InvalidOperationException());
+            while (!tasks.All(m => m.IsCompleted)) Thread.Sleep(10);
+            int running = 0, most = 0;
+            for (int i = 0; i < 4; i++) RedisHelper.Common.MultiTaskExcute(tasks, 2, () =>
+            {
+                var now = Interlocked.Increment(ref running);
+                lock (tasks) most = System.Math.Max(most, now);
+                Thread.Sleep(300);
+                Interlocked.Decrement(ref running);
+            });
+
+            Assert.Throws<System.AggregateException>(() => Task.WaitAll(tasks.ToArray()));
+            Assert.Equal(2, most);
+        }
+
+        [Fact]
+        public void TheFileServerClientSyncsStateAndDownloadsOverALongerFile()
+        {
+            var path = Path.Combine(station.Dir, "sync.jpg");
+            File.WriteAllBytes(path, Backend.Image("fine2.jpg"));
+            var files = new BRARENEX.Framework.FileServerWebHelper.WebHelper(Backend.Url);
+            var token = files.getToken(new getTokenReq { accessKey = "avatar" }).Result.data.token;
+            var listNo = Backend.NewOrder("FL");
+            var up = files.uploadFile(new uploadFileReq { fileName = "S-1.jpg", fileListNo = listNo }, path, token).Result.data;
+
+            Assert.Equal(200, files.synchStateByIds(new synchStateByIdsReq { fileId = up.fileId }, token).Result.code);
+            Assert.Equal(200, files.synchStateByListNo(new synchStateByListNoReq { fileListNo = listNo }, token).Result.code);
+
+            var image = Backend.Image("orig1.jpg");
+            var saved = Path.Combine(station.Dir, "longer.jpg");
+            File.WriteAllBytes(saved, new byte[image.Length + 100]);
+            new BRARENEX.Framework.FileServerWebHelper.RestClientHelper(Backend.Url).DownloadData("/images/orig1.jpg", saved);
+            Assert.Equal(image, File.ReadAllBytes(saved));
+            File.WriteAllBytes(saved, new byte[image.Length + 100]);
+            new RestClientHelper(Backend.Url).DownloadData("/images/orig1.jpg", saved);
+            Assert.Equal(image, File.ReadAllBytes(saved));
         }
     }
 }

@@ -72,9 +72,8 @@ namespace PCJobs
         }
         public void DownloadData(string resource,string savePath)
         {
-            // OpenWrite does not truncate, so a shorter download into an existing file leaves old
-            // bytes at the end.
-            using (var writer = File.OpenWrite(savePath))
+            // Create truncates an existing file, so a shorter download leaves no old bytes at the end.
+            using (var writer = File.Create(savePath))
             {
                 var request = new RestRequest(resource);
                 request.ResponseWriter = (responseStream) =>

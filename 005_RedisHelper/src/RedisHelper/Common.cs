@@ -96,26 +96,29 @@ namespace RedisHelper
             return DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
         }
         /// <summary>
-        /// Returns the MD5 as 32 lowercase hex characters. Any failure to open or read the file
-        /// returns "" and a length of 0, so callers must treat "" as no hash.
+        /// Returns the MD5 as 32 lowercase hex characters. The file is opened for reading only.
+        /// Any failure to open or read the file returns "" and a length of 0, so callers must treat
+        /// "" as no hash.
         /// </summary>
         public static string GetMD5HashFromFile(string fileName, out long fileLength)
         {
             try
             {
-                FileStream file = new FileStream(fileName, System.IO.FileMode.Open);
-                System.Security.Cryptography.MD5 md5 = new MD5CryptoServiceProvider();
-                byte[] retVal = md5.ComputeHash(file);
-                // Read before Close, because a closed stream throws on Length.
-                fileLength = file.Length;
-                file.Close();
-                file.Dispose();
-                StringBuilder sb = new StringBuilder();
-                for (int i = 0; i < retVal.Length; i++)
+                using (FileStream file = new FileStream(fileName, System.IO.FileMode.Open, FileAccess.Read))
                 {
-                    sb.Append(retVal[i].ToString("x2"));
+                    System.Security.Cryptography.MD5 md5 = new MD5CryptoServiceProvider();
+                    byte[] retVal = md5.ComputeHash(file);
+                    // Read before Close, because a closed stream throws on Length.
+                    fileLength = file.Length;
+                    file.Close();
+                    file.Dispose();
+                    StringBuilder sb = new StringBuilder();
+                    for (int i = 0; i < retVal.Length; i++)
+                    {
+                        sb.Append(retVal[i].ToString("x2"));
+                    }
+                    return sb.ToString();
                 }
-                return sb.ToString();
             }
             catch (Exception)
             {
@@ -315,15 +318,16 @@ namespace RedisHelper
         /// <summary>
         /// Keeps at most threadCount unfinished tasks by blocking the caller until one ends, then
         /// drops completed ones. The list is not synchronised, so call this from one thread.
-        /// Faulted or cancelled tasks are never removed and keep counting as running.
+        /// Faulted or cancelled tasks do not count as running, but stay in the list so that the
+        /// caller's WaitAll still sees their errors.
         /// </summary>
         public static void MultiTaskExcute(List<Task> taskList, int threadCount, Action action)
         {
             // 判断已经启动的线程数，保证线程数
-            if (taskList.Count(t => t.Status != TaskStatus.RanToCompletion) >= threadCount)
+            if (taskList.Count(t => !t.IsCompleted) >= threadCount)
             {
                 // 等待已经启动的某个线程完成
-                Task.WaitAny(taskList.ToArray());
+                Task.WaitAny(taskList.Where(t => !t.IsCompleted).ToArray());
 
                 foreach (Task task in taskList.Where(t => t.Status == TaskStatus.RanToCompletion))
                 {
@@ -347,10 +351,10 @@ namespace RedisHelper
         public static void MultiTaskExcute<T>(List<Task<T>> taskList, int threadCount, Func<T> action)
         {
             // 判断已经启动的线程数，保证线程数
-            if (taskList.Count(t => t.Status != TaskStatus.RanToCompletion) >= threadCount)
+            if (taskList.Count(t => !t.IsCompleted) >= threadCount)
             {
                 // 等待已经启动的某个线程完成
-                Task[] activeTaskArray = taskList.Where(t => t.Status != TaskStatus.RanToCompletion).ToArray();
+                Task[] activeTaskArray = taskList.Where(t => !t.IsCompleted).ToArray();
                 Task.WaitAny(activeTaskArray);
             }
 

@@ -8,14 +8,15 @@ using System.Text;
 namespace RedisHelper
 {
     /// <summary>
-    /// All client state is static: every instance shares one connection and one host. A new
-    /// instance changes the host for all.
+    /// Every instance shares one host, so a new instance changes the host for all. Each thread
+    /// keeps its own connection, so one thread's Disconnect never ends another thread's transfer.
     /// </summary>
     public class FtpClientHelper : IFtpClientHelper
     {
         /// <summary>
         /// ftpClient对象
         /// </summary>
+        [ThreadStatic]
         private static FtpClient _ftpClient;
         private static string _ftphost;
         private static readonly object lockObject = new object();
@@ -26,7 +27,7 @@ namespace RedisHelper
         /// </summary>
         public FtpClientHelper(string ftphost)
         {
-            _ftphost = !string.IsNullOrWhiteSpace(ftphost) && ftphost.StartsWith("ftp") ? ftphost : "ftp://" + ftphost;
+            _ftphost = !string.IsNullOrWhiteSpace(ftphost) && ftphost.StartsWith("ftp://") ? ftphost : "ftp://" + ftphost;
         }
 
         /// <summary>
@@ -34,9 +35,8 @@ namespace RedisHelper
         /// </summary>
         public void AutoConnect()
         {
-            // A new client is built when none exists or the old one is disconnected. Any failure
-            // is swallowed, and _ftpClient keeps its previous value, which is null on the first
-            // call.
+            // A new client is built when none exists or the old one is disconnected. A failure
+            // goes to the caller, so no null or stale client is used after it.
             try
             {
                 if (_ftpClient != null)
@@ -83,6 +83,7 @@ namespace RedisHelper
             }
             catch (Exception)
             {
+                throw;
             }
         }
 

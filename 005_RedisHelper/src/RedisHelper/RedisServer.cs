@@ -471,11 +471,13 @@ namespace RedisHelper
                 if (asy)
                 {
                     var value1 = await redlient.ListLeftPopAsync(key);
-                    model = JsonConvert.DeserializeObject<T>(value1);
+                    // An empty or missing list pops nothing, and default(T) is returned for it.
+                    model = value1.IsNullOrEmpty ? default(T) : JsonConvert.DeserializeObject<T>(value1);
                 }
                 else
                 {
-                    model = JsonConvert.DeserializeObject<T>(redlient.ListLeftPop(key));
+                    var value2 = redlient.ListLeftPop(key);
+                    model = value2.IsNullOrEmpty ? default(T) : JsonConvert.DeserializeObject<T>(value2);
                 }
                 // The expiry is applied after the pop, to what remains of the list. If the pop
                 // took the last element, the key no longer exists and the expire returns false.
@@ -946,9 +948,15 @@ namespace RedisHelper
         /// <returns></returns>
         public bool IsJson(string input)
         {
-            string pattern = "{(\\w + :(\\d+|\\w + |true|false|null))+}]\u00a0";
-            bool Flag = Regex.IsMatch(input, pattern);
-            return Flag;
+            // Valid JSON object or array text, as Json.NET reads it.
+            try
+            {
+                return Newtonsoft.Json.Linq.JToken.Parse(input) is Newtonsoft.Json.Linq.JContainer;
+            }
+            catch (JsonReaderException)
+            {
+                return false;
+            }
         }
 
         #region 发布订阅功能
