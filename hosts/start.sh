@@ -1,6 +1,7 @@
 #!/bin/bash
 # Starts the hosts the program and the tests need, all on 127.0.0.1: Redis, RabbitMQ (with the
-# user, password and virtual host that RabbitProducerToPcStation names), the FTP host, Xvfb :99,
+# user and password of App.config's rabbitmq_user / rabbitmq_password and the virtual host that
+# RabbitProducerToPcStation names), the FTP host, Xvfb :99,
 # and the back-end / file-server stand-in (stubs/BackendStandIn). Also leaves in Mono's registry
 # the keys that Windows has (the .NET Framework version an installer writes, and the Run key that
 # the start-up registration writes to). Safe to run again.

@@ -133,6 +133,7 @@ namespace PCNetStation
             {
                 MessageBox.Show("启动失败,请稍后重试！", "启动失败");
                 CloseFormNow();
+                return;
             }
 
             //自动开机启动
@@ -197,6 +198,7 @@ namespace PCNetStation
                 }
                 else if (scheduleForm.Visible == false)
                 {
+                    scheduleForm.Dispose();
                     scheduleForm = new TaskScheduleForm();
                     scheduleForm.Show();
                 }

@@ -50,6 +50,17 @@ namespace PCNetStation.Tests
             Assert.Equal("100.00 %", row["ScheduleValue"]);
             Assert.False(PCJobs.SQLite.DownFileQueueDal.ExistRow(order));
             Assert.True(station.Opened > 0);
+
+            // Without a customer name the folders are named after the order alone.
+            var bare = Backend.NewOrder("OB");
+            station.Send(MqQueueEnum.origin, new BeginInfoModel
+            {
+                order_num = bare, customer_name = "", procedure_value = ProcedureValueEnum.转档, is_automatic = 2,
+                originImages = new List<OriginImageInfo> { new OriginImageInfo { file_name = bare + "-1", file_path = Backend.ImageUrl("orig1.jpg") } },
+                plateToFineImages = new List<PlateToFineImageInfo> { new PlateToFineImageInfo { file_name = bare + "-1", file_ext = "jpg", origin_order_lineno = "O" + bare + "-001", product_name = "A4" } }
+            });
+            station.WaitDone("下载", bare + " 原图");
+            Assert.Equal(Backend.Image("orig1.jpg"), File.ReadAllBytes(Path.Combine(station.Dir, bare, "文件下载", "套版设计", "001-A4", bare + "-1.jpg")));
         }
 
         [Fact]
@@ -106,6 +117,12 @@ namespace PCNetStation.Tests
             var state = Backend.State(order);
             Assert.Equal(2, (int)state["actual_counts"]["30"]);
             Assert.Equal("40", (string)state["procedure_value"]);
+
+            // A photo service answer without data fetches nothing and reports the local count.
+            var none = Backend.NewOrder("CN");
+            Backend.Seed(none, "30", 1);
+            Assert.False(new DownloadGalsavan(ConfigManager.ApiServerAdress).DownloadImg(none, "X" + none, "Li", 1));
+            Assert.Equal(0, (int)Backend.State(none)["actual_counts"]["30"]);
         }
 
         [Fact]
@@ -207,7 +224,7 @@ namespace PCNetStation.Tests
             Assert.Equal(1, station.Count("下载", order + " 网页端的下载"));
             Assert.DoesNotContain(PCJobs.SQLite.OrderScheduleDal.GetUploadQueues(), m => m.ConsumerContent == content);
             // Both messages were acknowledged: none waits in the queue or goes back to it.
-            var factory = new RabbitMQ.Client.ConnectionFactory { HostName = ConfigManager.RabbitmqHost, UserName = "admin", Password = "<rabbitmq-password>", VirtualHost = "CorrectCommonVirtualhost" };
+            var factory = new RabbitMQ.Client.ConnectionFactory { HostName = ConfigManager.RabbitmqHost, UserName = ConfigManager.RabbitmqUser, Password = ConfigManager.RabbitmqPassword, VirtualHost = "CorrectCommonVirtualhost" };
             using (var connection = factory.CreateConnection())
             using (var channel = connection.CreateModel())
                 Assert.Equal(0u, channel.QueueDeclarePassive(MqQueueName.connect(station.Login)).MessageCount);

@@ -38,6 +38,13 @@ namespace PCNetStation.Tests
         }
 
         [Fact]
+        public void TheDataContextRunsOverSQLite()
+        {
+            using (var context = new PCJobs.DBHelper.SQLiteDataContext("Data Source=:memory:", new System.Data.Linq.Mapping.AttributeMappingSource()))
+                Assert.IsType<System.Data.SQLite.SQLiteConnection>(context.Connection);
+        }
+
+        [Fact]
         public void AJobIsFoundByActionAndStateUntilItIsDeleted()
         {
             var content = "{\"order_num\":\"" + NewOrder() + "\"}";

@@ -92,6 +92,30 @@ namespace PCNetStation.Tests
             Assert.Equal("80", (string)Backend.State(order)["order_state"]);
         }
 
+        [Fact]
+        public void AFailedConvertedUploadHoldsTheOrderAndIsSentOnResume()
+        {
+            var order = Backend.NewOrder("UR");
+            Backend.Seed(order, "10", 2);
+            var folder = UploadFolder(order, "转档上传");
+            File.WriteAllBytes(Path.Combine(folder, order + "-1.jpg"), Backend.Image("orig1.jpg"));
+            // A link to a file that isn't there yet: its upload fails.
+            var second = Path.Combine(folder, order + "-2.jpg");
+            System.Diagnostics.Process.Start("ln", "-s missing \"" + second + "\"").WaitForExit();
+            var info = new EndInfoModel { order_num = order, procedure_value = ProcedureValueEnum.转档, customer_name = "Li", route_type = 1, orderImages = Backend.OrderImages(order, 2) };
+            var upload = new UploadFile(ConfigManager.ApiServerAdress);
+
+            Assert.Contains("上传失败", upload.UploadPath(info));
+            Assert.Equal("10", (string)Backend.State(order)["procedure_value"]);
+
+            File.Delete(second);
+            File.WriteAllBytes(second, Backend.Image("orig2.jpg"));
+            Assert.Equal("", upload.UploadPath(info, null, true));
+            var state = Backend.State(order);
+            Assert.Equal(new[] { order + "-1.jpg", order + "-2.jpg" }, state["converted"].Select(m => (string)m["fileName"]).OrderBy(m => m));
+            Assert.Equal("30", (string)state["procedure_value"]);
+        }
+
         private static BeginInfoModel Origin(string order, int count) => new BeginInfoModel
         {
             order_num = order, customer_name = "Li", procedure_value = ProcedureValueEnum.转档,
@@ -114,6 +138,20 @@ namespace PCNetStation.Tests
             Assert.Equal(Backend.Image("orig2.jpg"), File.ReadAllBytes(Path.Combine(folder, order + "-2.jpg")));
             Assert.Equal("kept", File.ReadAllText(Path.Combine(folder, order + "-3.jpg")));
             Assert.False(DownFileQueueDal.ExistRow(order));
+        }
+
+        [Fact]
+        public void AnImageThatFailsToDownloadStaysToDo()
+        {
+            var order = Backend.NewOrder("DX");
+            var photos = Origin(order, 1);
+            photos.originImages.Add(new OriginImageInfo { file_name = order + "-2", file_path = Backend.ImageUrl("missing.jpg") });
+
+            new DownloadFile(photos).Download("原图", true);
+
+            Assert.True(File.Exists(station.OrderDir(order, "文件下载", "原图", order + "-1.jpg")));
+            Assert.False(File.Exists(station.OrderDir(order, "文件下载", "原图", order + "-2.jpg")));
+            Assert.Equal("missing.jpg", Assert.Single(DownFileQueueDal.GetUploadQueues(order, 0)).FileName);
         }
 
         [Fact]
@@ -144,6 +182,29 @@ namespace PCNetStation.Tests
             Assert.True(upload.PostUploadImg(Finished(order), new List<string> { path }));
             Assert.False(upload.PostUploadImg(Finished(Backend.NewOrder("XX")), new List<string> { path }));
             Assert.Empty(Backend.State(order)["registered_fine"]);
+        }
+
+        [Fact]
+        public void AFineImageWhoseRecordFailedIsSentOnResumeAndAFinishedOrderIsNotRetried()
+        {
+            var order = Backend.NewOrder("JA");
+            var other = Backend.NewOrder("JB");
+            var later = Backend.NewOrder("JL");
+            Backend.Seed(order, "40", 1);
+            Backend.Seed(other, "40", 1);
+            Directory.CreateDirectory(station.OrderDir(other, "文件上传"));
+            var path = Path.Combine(UploadFolder(order, "精修上传"), order + "-1.jpg");
+            File.WriteAllBytes(path, Backend.Image("fine1.jpg"));
+            var upload = new JingXiuUploadFile(new WebApiHelper(ConfigManager.ApiServerAdress));
+            GetTaskFinishedInfoModel Finished(string num, string origin) => new GetTaskFinishedInfoModel { order_num = num, origin_order_num = origin, orderImages = Backend.OrderImages(order, 1) };
+
+            // The other order's record goes to an origin order that doesn't exist yet.
+            Assert.True(upload.PostUploadImg(new List<GetTaskFinishedInfoModel> { Finished(order, "O" + order), Finished(other, later) }, new List<string> { path }, isReset: true, customName: "Li"));
+            Assert.Single(Backend.State(order)["registered_fine"]);
+
+            Backend.Seed(later, "40", 1);
+            Assert.True(upload.PostUploadImg(new List<GetTaskFinishedInfoModel> { Finished(other, later) }, new List<string> { path }, isContinue: true, customName: "Li"));
+            Assert.Single(Backend.State(later)["registered_fine"]);
         }
 
         [Fact]

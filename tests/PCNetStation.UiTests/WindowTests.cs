@@ -120,7 +120,7 @@ namespace PCNetStation.UiTests
             Assert.Equal(dir, ConfigManager.PCDir);
             Assert.Equal(login, ConfigManager.RetoucherID);
             // The tray body it starts listens on the new login's queue.
-            var factory = new RabbitMQ.Client.ConnectionFactory { HostName = ConfigManager.RabbitmqHost, UserName = "admin", Password = "<rabbitmq-password>", VirtualHost = "CorrectCommonVirtualhost" };
+            var factory = new RabbitMQ.Client.ConnectionFactory { HostName = ConfigManager.RabbitmqHost, UserName = ConfigManager.RabbitmqUser, Password = ConfigManager.RabbitmqPassword, VirtualHost = "CorrectCommonVirtualhost" };
             using (var connection = factory.CreateConnection())
             using (var channel = connection.CreateModel())
                 Assert.Equal(1u, channel.QueueDeclarePassive(PCJobs.RabbitMq.MqQueueName.connect(login)).ConsumerCount);

@@ -71,6 +71,8 @@ namespace PCJobs
         /// restart.
         /// </summary>
         private readonly static string rabbitmq_host = System.Configuration.ConfigurationManager.AppSettings["rabbitmq_host"]?.ToString();
+        private readonly static string rabbitmq_user = System.Configuration.ConfigurationManager.AppSettings["rabbitmq_user"]?.ToString();
+        private readonly static string rabbitmq_password = System.Configuration.ConfigurationManager.AppSettings["rabbitmq_password"]?.ToString();
 
         private readonly static string _ApiServerAdress = System.Configuration.ConfigurationManager.AppSettings["ApiServerAdress"]?.ToString();
         private readonly static string _DiyApiServerAdress = System.Configuration.ConfigurationManager.AppSettings["DiyApiServerAdress"]?.ToString();
@@ -78,6 +80,8 @@ namespace PCJobs
         private readonly static string _FileServerAccessKey = System.Configuration.ConfigurationManager.AppSettings["FileServerAccessKey"]?.ToString();
         private readonly static string _XPPT_SERVER_URL = System.Configuration.ConfigurationManager.AppSettings["XPPT_SERVER_URL"]?.ToString();
         public static string RabbitmqHost => rabbitmq_host;
+        public static string RabbitmqUser => rabbitmq_user;
+        public static string RabbitmqPassword => rabbitmq_password;
 
         /// <summary>
         /// 获取本机访问地址
@@ -109,31 +113,33 @@ namespace PCJobs
 
                 try
                 {
-                    TcpClient tcp_client = new TcpClient();
-                    var ip = RedisHelper.RedisConnectionHelp.ServerIP;
-                    tcp_client.Connect(ip, 6379);
-                    // The local endpoint of this connection is the address this machine uses to
-                    // reach the server.
-                    string ip_and_port = tcp_client.Client.LocalEndPoint.ToString();  //获取本机IP和设置相连服务器IP和端口
-                    System.Net.IPAddress result = ((System.Net.IPEndPoint)tcp_client.Client.LocalEndPoint).Address;
-                    // An IPv4-mapped IPv6 address is turned back into plain IPv4, so the stored
-                    // address keeps the dotted form.
-                    if (result.IsIPv4MappedToIPv6)
+                    using (TcpClient tcp_client = new TcpClient())
                     {
-                        result = result.MapToIPv4();
-                    }
-                    _IpAddress = result.ToString();
+                        var ip = RedisHelper.RedisConnectionHelp.ServerIP;
+                        tcp_client.Connect(ip, 6379);
+                        // The local endpoint of this connection is the address this machine uses to
+                        // reach the server.
+                        string ip_and_port = tcp_client.Client.LocalEndPoint.ToString();  //获取本机IP和设置相连服务器IP和端口
+                        System.Net.IPAddress result = ((System.Net.IPEndPoint)tcp_client.Client.LocalEndPoint).Address;
+                        // An IPv4-mapped IPv6 address is turned back into plain IPv4, so the stored
+                        // address keeps the dotted form.
+                        if (result.IsIPv4MappedToIPv6)
+                        {
+                            result = result.MapToIPv4();
+                        }
+                        _IpAddress = result.ToString();
 
-                    // A loopback address means the server runs on this machine. In that case the
-                    // first IPv4 address from DNS is used instead.
-                    if (_IpAddress == "127.0.0.1"|| _IpAddress== "::1")
-                    {
-                        _IpAddress = Dns.GetHostEntry(Dns.GetHostName()).AddressList.FirstOrDefault(p => p.AddressFamily.ToString() == "InterNetwork")?.ToString();
-                    }
-                    tcp_client.Close();
-                    tcp_client.Dispose();
+                        // A loopback address means the server runs on this machine. In that case the
+                        // first IPv4 address from DNS is used instead.
+                        if (_IpAddress == "127.0.0.1"|| _IpAddress== "::1")
+                        {
+                            _IpAddress = Dns.GetHostEntry(Dns.GetHostName()).AddressList.FirstOrDefault(p => p.AddressFamily.ToString() == "InterNetwork")?.ToString();
+                        }
+                        tcp_client.Close();
+                        tcp_client.Dispose();
 
-                    return true;
+                        return true;
+                    }
                 }
                 catch (Exception ex)
                 {

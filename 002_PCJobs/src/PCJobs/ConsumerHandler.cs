@@ -284,10 +284,8 @@ namespace PCJobs
                     if (!IsInsidePCDir(uploadPlateFilePath)) return;
                     if (!Directory.Exists(uploadPlateFilePath)) { Directory.CreateDirectory(uploadPlateFilePath); }
 
-                    // These two paths always add "_" before the customer name, so with an empty
-                    // name they point to "order_" and not to the folder created above.
-                    var originDirPath = ConfigManager.PCDir + "\\" + order_num + "_" + customer_name + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.下载原图文件];
-                    var downloadFileDir = ConfigManager.PCDir + "\\" + order_num + "_" + customer_name + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.套版文件];
+                    var originDirPath = ConfigManager.PCDir + "\\" + order_num + customer_name_str + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.下载原图文件];
+                    var downloadFileDir = ConfigManager.PCDir + "\\" + order_num + customer_name_str + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.套版文件];
                     if (!IsInsidePCDir(originDirPath) || !IsInsidePCDir(downloadFileDir)) return;
 
                     // Copying into plate folders happens only when the number of local image files

@@ -100,8 +100,8 @@ namespace PCJobs
                     // starts, so images from a previous run are not mixed with new ones.
                     RedisHelper.Common.DeleteFolder(localFloder);
 
-                    // Fire-and-forget. Completion is published below without waiting, so the
-                    // finish message can go out before the files are on disk.
+                    // Completion is published below only after this download has ended, so the
+                    // finish message goes out once the files are on disk.
                     Task.Run(() =>
                     {
                         int count = 0;
@@ -131,10 +131,8 @@ namespace PCJobs
                             RedisHelper.Common.DownloadJobWriteLog("复制图片到PC端待修图失败，待复制数目：" + pathList.Count.ToString() + "实际复制数目" + count.ToString());
                             ExceptionlessClient.Default.SubmitLog("复制图片到PC端待修图失败，待复制数目：" + pathList.Count.ToString() + "实际复制数目" + count.ToString());
                         }
-                    });
-                    // Throws on an empty path list. The outer catch then abandons the remaining
-                    // assignments.
-                    string fpath = pathList[0];
+                    }).Wait();
+                    string fpath = pathList.FirstOrDefault();
                     RedisHelper.Common.DownloadJobWriteLog("订单号：" + order_num + "私有云待修图路径：" + fpath);
                     ExceptionlessClient.Default.SubmitLog("订单号：" + order_num + "私有云待修图路径：" + fpath);
 

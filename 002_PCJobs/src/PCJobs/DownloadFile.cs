@@ -218,6 +218,7 @@ namespace PCJobs
             int imageSchedule = cout + existCount;
             Common.DownloadLog("获取订单" + order_num + " 开始真正下载");
             List<Task> tsks = new List<Task>();
+            var failed = failDnList;
             foreach (var item in imageAdresList)
             {
                 var path2 = item?.file_path;
@@ -266,9 +267,14 @@ namespace PCJobs
                     Common.MultiTaskExcute(tsks, 5, () =>
                      {
                          Common.GalsavanImgDLWriteLog(path2 + "  " + saveFloder + "图片下载开始");
-                         // DownloadData logs its own errors instead of throwing, so a failed
-                         // download is still counted and marked downloaded.
-                         DownloadData(path2, upload_url2);
+                         // DownloadData logs its own errors instead of throwing; a failed
+                         // download goes to the failure list and is neither counted nor marked
+                         // downloaded.
+                         if (!DownloadData(path2, upload_url2))
+                         {
+                             lock (failed) failed.Add(item);
+                             return;
+                         }
                          Interlocked.Increment(ref cout);
                          Common.GalsavanImgDLWriteLog(path2 + "  " + saveFloder + "图片下载结束");
                          Common.DownloadLog(orderNo + "下载成功：" + imageAdresList.Count + "/" + imageSchedule + "-----" + path2);
@@ -289,7 +295,7 @@ namespace PCJobs
                 catch (System.Exception ex)
                 {
                     Common.DownloadLog(orderNo + "下载失败：" + imageAdresList.Count + "/" + imageSchedule + "-----" + path2 + "----错误：" + ex.Message);
-                    failDnList.Add(item);
+                    lock (failed) failed.Add(item);
                 }
             }
             Task.WaitAll(tsks.ToArray());
@@ -346,7 +352,8 @@ namespace PCJobs
         /// </summary>
         /// <param name="path">路径</param>
         /// <param name="savePath">保存路径</param>
-        private static void DownloadData(string path, string savePath)
+        /// <returns>whether the image was saved</returns>
+        private static bool DownloadData(string path, string savePath)
         {
             try
             {
@@ -357,17 +364,17 @@ namespace PCJobs
                     client.Timeout = TimeSpan.FromSeconds(300);
                     var response = client.GetAsync(path).Result;
                     // A non-success status writes nothing and does not throw, so no fallback
-                    // download runs.
+                    // download runs and the image counts as failed.
                     if (response.IsSuccessStatusCode)
                     {
-                        // OpenOrCreate does not truncate, so a shorter download over an existing
-                        // file leaves old bytes at the end.
-                        using (FileStream file = new FileStream(savePath, FileMode.OpenOrCreate))
+                        // Create truncates an existing file, so no old bytes are left at the end.
+                        using (FileStream file = new FileStream(savePath, FileMode.Create))
                         {
                             var stream = response.Content.ReadAsStreamAsync().Result;
                             stream.CopyTo(file);
                         }
                     }
+                    return response.IsSuccessStatusCode;
                 }
             }
             catch (Exception ex)
@@ -378,14 +385,15 @@ namespace PCJobs
                     // Only the leading "https" is rewritten to "http" before the RestSharp retry.
                     if (path.StartsWith("https", StringComparison.CurrentCultureIgnoreCase))
                     {
-                        var subprefix = path.Substring(0, 5);
-                        path = path.Replace(subprefix, "http");
+                        path = "http" + path.Substring(5);
                     }
                     clientHelper.DownloadData(path, savePath);
+                    return true;
                 }
                 catch (Exception ex2)
                 {
                     Common.DownloadLog(path + "http重试下载报错：" + ex2.Message + " --- " + ex2.StackTrace);
+                    return false;
                 }
                 
             }

@@ -75,14 +75,14 @@ namespace PCJobs
                     customer_name = customer_name,
                     order_num = order_num,
                     procedure_value = Enum.ProcedureValueEnum.精修,
-                    originImages = getcPhoreResult.data?[0].originImages,
+                    originImages = getcPhoreResult.data?.FirstOrDefault()?.originImages,
                 };
                 DownloadFile file = new DownloadFile(bm);
                 file.Download("初修图", false);
 
                 // The new count is local images plus those just returned; for example, 3 local and
-                // 5 returned reports 8.
-                var targetDnCount = imgsName.Count + bm.originImages.Count;
+                // 5 returned reports 8, and a response without images adds none.
+                var targetDnCount = imgsName.Count + (bm.originImages?.Count ?? 0);
                 var updateResult = webApiHelper.UpdateActualScheduleCount(order_num, "30", targetDnCount.ToString());
             }
             else

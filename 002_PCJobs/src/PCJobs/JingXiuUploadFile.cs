@@ -48,7 +48,7 @@ namespace PCJobs
                             continue;
                         }
                         var task_value = procedureResult.data?.procedure_value;
-                        if (task_value.ToString() != "40" && task_value.ToString() != "50" && task_value.ToString() != "60")//当前节点为40、50、60方可上传
+                        if (task_value != null && task_value.ToString() != "40" && task_value.ToString() != "50" && task_value.ToString() != "60")//当前节点为40、50、60方可上传
                         {
                             RedisHelper.Common.UploadJobWriteLog(order_num + " 订单上传失败 :" + task_value.ToString() + " 当前订单的状态节点不符合，终止这次上传 ");
                             // Returns for the whole batch, not just this order, so the orders
@@ -69,9 +69,8 @@ namespace PCJobs
                         string txtTempFile = System.IO.Path.GetDirectoryName(gdir) + "\\UploadTemp";
                         //获取当前图片已上传列表-txt
                         List<string> cacheImgPath = null;
-                        // The resume list is deleted as soon as it is read, so names skipped this
-                        // run are only recorded again by new successes; if this run is
-                        // interrupted, the list no longer holds them.
+                        // The resume list is deleted as soon as it is read; names skipped this run
+                        // are written to it again, so an interrupted run still holds them.
                         if (isContinue)
                         {
                             if (File.Exists(txtTempFile))
@@ -152,7 +151,8 @@ namespace PCJobs
                                         if (cacheImgPath.Contains(filename))
                                         {
                                             //文件名已上传，则跳过此次循环进行下一次文件上传
-                                            ++count;
+                                            TextHelper.WriteText(txtTempFile, filename);
+                                            lock (upSuccessList) ++count;
                                             continue;
                                         }
                                     }
@@ -178,10 +178,12 @@ namespace PCJobs
                                 continue;
                             }
 
-                            // Throws KeyNotFoundException when CreateFileList failed for this
-                            // line; the outer catch then swallows it and the whole order falls
-                            // through to the "not finished" branch.
-                            string fileListNo = orderlinenoFileno[tmodel.origin_order_lineno];
+                            // When CreateFileList failed for this line, its image is skipped and
+                            // the order falls through to the "not finished" branch.
+                            if (!orderlinenoFileno.TryGetValue(tmodel.origin_order_lineno, out var fileListNo))
+                            {
+                                continue;
+                            }
                             if (filepath.Length > 0)
                             {
                                 // At most five uploads run at once through this helper; the lambda
@@ -214,12 +216,6 @@ namespace PCJobs
                                     RedisHelper.Common.UploadJobWriteLog("精修图上传 文件中台上传精修图片 返回结果：" + JsonConvert.SerializeObject(uploadres));
                                     if (uploadres.code == 200)
                                     {
-                                        // Each success appends the local file name to the
-                                        // UploadTemp list; a later run with isContinue reads that
-                                        // list, deletes it, and skips those names, so this write
-                                        // is what lets an interrupted order resume without
-                                        // re-uploading.
-                                        TextHelper.WriteText(txtTempFile, filename);
                                         var rees = uploadres.data;
                                         var imgPathInfo = new List<BasicFileInfoViewModel>()
                                         {
@@ -245,17 +241,21 @@ namespace PCJobs
                                         var uploadInfoIntoFile = webApiHelper.UploadFineImageInfo(5, model.origin_order_num, imgPathInfo);
                                         RedisHelper.Common.UploadJobWriteLog("文件中台上传精修完后插入数据 返回结果：" + JsonConvert.SerializeObject(uploadInfoIntoFile));
                                         // A file counts as uploaded only when both the upload and
-                                        // the registration of its info succeed; an upload that
-                                        // succeeded but failed registration is still written to
-                                        // UploadTemp and will be skipped on resume.
+                                        // the registration of its info succeed. Only then is the
+                                        // local file name appended to the UploadTemp list; a later
+                                        // run with isContinue reads that list and skips those
+                                        // names, so an interrupted order resumes without
+                                        // re-uploading and a failed registration is tried again.
                                         if (uploadInfoIntoFile.code == 0 && uploadInfoIntoFile.data == true)
                                         {
-                                            upSuccessList.Add(filepath);
+                                            TextHelper.WriteText(txtTempFile, filename);
                                             // count and upSuccessList are changed from several
-                                            // pool tasks at once without a lock, so the final
-                                            // count compared below can come out lower than the
-                                            // real number of successes.
-                                            ++count;
+                                            // pool tasks at once, so both change under one lock.
+                                            lock (upSuccessList)
+                                            {
+                                                upSuccessList.Add(filepath);
+                                                ++count;
+                                            }
                                             //更新改片实际数量
                                             webApiHelper.UpdateActualScheduleCount(model.order_num, "40", (ImagePath.Count + count).ToString());
                                             //更新上传队列表状态
@@ -274,7 +274,6 @@ namespace PCJobs
                                             RedisHelper.Common.UploadJobWriteLog("(重试)文件中台上传精修图片 返回结果：" + JsonConvert.SerializeObject(uploadres));
                                             if (uploadres.code == 200)
                                             {
-                                                TextHelper.WriteText(txtTempFile, filename);
                                                 var rees = uploadres.data;
                                                 var imgPathInfo = new List<BasicFileInfoViewModel>()
                                         {
@@ -299,8 +298,12 @@ namespace PCJobs
                                                 RedisHelper.Common.UploadJobWriteLog("(重试)文件中台上传精修完后插入数据 返回结果：" + JsonConvert.SerializeObject(uploadInfoIntoFile));
                                                 if (uploadInfoIntoFile.code == 0 && uploadInfoIntoFile.data == true)
                                                 {
-                                                    upSuccessList.Add(filepath);
-                                                    ++count;
+                                                    TextHelper.WriteText(txtTempFile, filename);
+                                                    lock (upSuccessList)
+                                                    {
+                                                        upSuccessList.Add(filepath);
+                                                        ++count;
+                                                    }
                                                     //更新改片实际数量
                                                     webApiHelper.UpdateActualScheduleCount(model.order_num, "40", (ImagePath.Count + count).ToString());
                                                     //更新上传队列表状态
@@ -330,11 +333,12 @@ namespace PCJobs
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    RedisHelper.Common.UploadJobWriteLog(order_num + " 精修图上传异常：" + ex.Message + " --- " + ex.StackTrace);
                 }
 
-                // A failed order still reaches this check because the catch swallows the error;
+                // A failed order still reaches this check because the catch logs the error;
                 // ImagePath is null only when the caller passed null.
                 if (ImagePath != null && (count == ImagePath.Count || (order_state == OrderStateEnum.改片中 && count == ImgTotal)))
                 {
@@ -366,9 +370,9 @@ namespace PCJobs
                         // Files already uploaded in this pass are removed so the second pass does
                         // not send them again; passing isReset false limits it to one extra pass.
                         List<string> dedu = ImagePath.Except(upSuccessList).ToList(); //重试上传 过滤已经传输完成的文件 防止重复上传
-                        // The retry runs over all finishedInfoModels with the reduced path list,
-                        // so the other orders in the list are checked again too.
-                        b = PostUploadImg(finishedInfoModels, dedu, order_state, ImgTotal, false,isContinue,customName);//类似重试上传，不同重试超过次数停止
+                        // The retry runs for this order alone with the reduced path list, and an
+                        // earlier finished order still counts.
+                        b = PostUploadImg(new List<GetTaskFinishedInfoModel> { model }, dedu, order_state, ImgTotal, false,isContinue,customName) || b;//类似重试上传，不同重试超过次数停止
                     }
 
                 }

@@ -124,9 +124,8 @@ namespace PCJobs
             var results = convertdataTable.Select("orderNum='" + model.orderNum?.Replace("'", "''") + "'").OrderByDescending(m=>m["id"]).ToArray();
             if (results != null&& results.Length > 0)
             {
-                // An empty cell holds DBNull, not null, so this test does not fill a blank
-                // customer name.
-                if (results[0]["customName"] == null)
+                // An empty cell holds DBNull, not null, so a blank customer name is filled here.
+                if (results[0]["customName"] == System.DBNull.Value)
                     results[0]["customName"] = model.customName;
                 results[0]["imageSchedule"] = model.imageSchedule;
                 results[0]["ScheduleValue"] = (System.Convert.ToDecimal((model.imageSchedule * 1.0) / (model.ImageTotal * 1.0) * 1.0 * 100.00).ToString("0.00") + " %");

@@ -67,10 +67,10 @@ namespace PCJobs
                 // A100 for customer Li maps to "A100_Li".
                 string torderp = string.IsNullOrWhiteSpace(parpitem.customer_name) ? orderNum : orderNum + "_" + parpitem.customer_name;
                 var inspDirs = rootDirectory.GetDirectories();
-                // This is a prefix match. If several folders match, the one created most recently
-                // wins.
+                // The folder is named torderp, or torderp followed by "_" and more. If several folders
+                // match, the one created most recently wins.
                 var parpp = inspDirs != null ? inspDirs
-                       .OrderByDescending(x => x.CreationTime).FirstOrDefault(m => m.Name.StartsWith(torderp)) : null;
+                       .OrderByDescending(x => x.CreationTime).FirstOrDefault(m => m.Name == torderp || m.Name.StartsWith(torderp + "_")) : null;
                 // When no folder is found, the expected subfolder is created below so the operator
                 // can copy files into it and submit again.
                 if (parpp == null)
@@ -232,11 +232,11 @@ namespace PCJobs
 
                     // UploadTemp sits in the image folder and records the file names already
                     // handled, so a resumed run can skip them.
-                    string txtTempFile = Path.GetDirectoryName(localPathList[0]) + "\\UploadTemp";
+                    string txtTempFile = tpath + "\\UploadTemp";
                     List<string> readList = null;
 
                     // On resume the record is read and then deleted. It is rebuilt as this run
-                    // writes each handled file.
+                    // writes each skipped or uploaded file.
                     if (isContinue)
                     {
                         if (File.Exists(txtTempFile))
@@ -298,7 +298,8 @@ namespace PCJobs
                             {
                                 if (readList.Contains(filename))
                                 {
-                                    ++actuCount;
+                                    TextHelper.WriteText(txtTempFile, filename);
+                                    System.Threading.Interlocked.Increment(ref actuCount);
                                     continue;
                                 }                                 
 
@@ -352,7 +353,11 @@ namespace PCJobs
                                 // the progress grid.
                                 if (result.code == 0)
                                 {
-                                    ++actuCount;
+                                    // Several uploads run at once, so the count is raised atomically.
+                                    System.Threading.Interlocked.Increment(ref actuCount);
+                                    // Only an uploaded name is recorded, so a failed one is sent
+                                    // again on resume.
+                                    TextHelper.WriteText(txtTempFile, filename);
                                     //上传完成每个图片，更新队列状态
                                     UploadFileQueueDal.UpdateUploadState(orderNum, filename);
                                     TaskScheTableHandler.UpdateGridData(1, new TaskScheduleModel()
@@ -365,8 +370,6 @@ namespace PCJobs
                                     });
                                 }
 
-                                // The name is recorded after every attempt, whatever the result.
-                                TextHelper.WriteText(txtTempFile, filename);
                                 webApiHelper.UpdateActualScheduleCount(orderNum, ((int)parpitem.procedure_value).ToString(), actuCount.ToString());
 
 
@@ -384,6 +387,14 @@ namespace PCJobs
                         UploadFileQueueDal.DelUploadQueue(orderNum);
                     }
 
+                    // The order moves on only when every image was counted as done; otherwise the
+                    // operator is told to submit again.
+                    if (actuCount < localCount)
+                    {
+                        returnvalue += torderDirName + " 订单 上传失败，请稍后重试";
+                        RedisHelper.Common.UploadJobWriteLog(returnvalue);
+                        return returnvalue;
+                    }
                     //调整状态  更改为待处理
                     webApiHelper.UpdateProcedureState(orderNum, 0, 2, 30);
                     webApiHelper.UpdateProcTotalCount(orderNum, "30", localCount.ToString());

@@ -75,6 +75,10 @@ namespace PCJobs
 
                 foreach (DirectoryInfo order in orders)
                 {
+                  // An order that throws is logged and returned in the message, and the remaining
+                  // orders of the pass still run.
+                  try
+                  {
                     string dictname = order.Name;
 
                     // A folder named "order_customer" maps to its order number by the text before
@@ -257,6 +261,13 @@ namespace PCJobs
                                 Exceptionless.ExceptionlessClient.Default.SubmitLog($"半成品文件上传信息：{msg}：发布成功");
                             }
                     }
+                  }
+                  catch (Exception ex)
+                  {
+                    RedisHelper.Common.CloudLog("上传半成品文件异常：", ex);
+                    message = currOrderNum + " 上传半成品文件异常：" + ex.Message;
+                    if (busyFlag.ContainsKey(currOrderNum)) busyFlag.Remove(currOrderNum);
+                  }
                 }
 
             }

@@ -11,7 +11,7 @@ namespace PCJobs.DBHelper
   public class SQLiteDataContext : DataContext
   {
     public SQLiteDataContext(string connection, MappingSource mappingSource)
-      : base(connection, mappingSource)
+      : base((IDbConnection) new SQLiteConnection(connection), mappingSource)
     {
     }
 

@@ -12,8 +12,8 @@ namespace PCJobs.RabbitMq
             string[] hosts = new string[] { host };
             // 5672 is the standard AMQP port without TLS.
             int port = 5672;
-            string userName = "admin";
-            string password = "<rabbitmq-password>";
+            string userName = ConfigManager.RabbitmqUser;
+            string password = ConfigManager.RabbitmqPassword;
             string virtualHost = "CorrectCommonVirtualhost";
             Dictionary<string, object> x_arguments = new Dictionary<string, object>()
             {
@@ -63,15 +63,22 @@ namespace PCJobs.RabbitMq
             // The queue is non-durable and auto-delete, and DeliveryMode 1 is non-persistent, so
             // messages do not survive a broker restart. RabbitMQ refuses to redeclare an existing
             // queue with different arguments.
-            mqProducer.Publish(queue,
-            new string[] { msg }, new QueueOptions
+            try
             {
-                Arguments = argumnets,
-                AutoDelete = true,
-                Durable = false,
-                DeliveryMode = 1,
-            });
-            base.ReturnProducer(mqProducer);
+                mqProducer.Publish(queue,
+                new string[] { msg }, new QueueOptions
+                {
+                    Arguments = argumnets,
+                    AutoDelete = true,
+                    Durable = false,
+                    DeliveryMode = 1,
+                });
+            }
+            finally
+            {
+                // The producer goes back to the pool even when the publish throws.
+                base.ReturnProducer(mqProducer);
+            }
 
             // Returns true whenever Publish does not throw. False is never returned.
             return true;
