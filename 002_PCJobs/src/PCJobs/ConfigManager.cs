@@ -135,9 +135,6 @@ namespace PCJobs
                         {
                             _IpAddress = Dns.GetHostEntry(Dns.GetHostName()).AddressList.FirstOrDefault(p => p.AddressFamily.ToString() == "InterNetwork")?.ToString();
                         }
-                        tcp_client.Close();
-                        tcp_client.Dispose();
-
                         return true;
                     }
                 }

@@ -265,6 +265,7 @@ namespace PCJobs
                   catch (Exception ex)
                   {
                     RedisHelper.Common.CloudLog("上传半成品文件异常：", ex);
+                    Exceptionless.ExceptionlessClient.Default.SubmitLog("上传半成品文件异常：" + ex);
                     message = currOrderNum + " 上传半成品文件异常：" + ex.Message;
                     if (busyFlag.ContainsKey(currOrderNum)) busyFlag.Remove(currOrderNum);
                   }

@@ -108,10 +108,8 @@ namespace RedisHelper
                 {
                     System.Security.Cryptography.MD5 md5 = new MD5CryptoServiceProvider();
                     byte[] retVal = md5.ComputeHash(file);
-                    // Read before Close, because a closed stream throws on Length.
+                    // Read while the stream is open, because a closed stream throws on Length.
                     fileLength = file.Length;
-                    file.Close();
-                    file.Dispose();
                     StringBuilder sb = new StringBuilder();
                     for (int i = 0; i < retVal.Length; i++)
                     {
