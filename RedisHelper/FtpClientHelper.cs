@@ -55,8 +55,8 @@ namespace RedisHelper
                             // A reply of 200 or 202 means the server accepts UTF-8 names.
                             // Otherwise names fall back to ISO-8859-1, which maps each byte to one
                             // character.
-                            var srring = ftpClient.Execute("OPTS UTF8 ON");
-                            if (!srring.Code.Equals("200") && !srring.Code.Equals("202"))
+                            var ret = ftpClient.Execute("OPTS UTF8 ON");
+                            if (!ret.Code.Equals("200") && !ret.Code.Equals("202"))
                                 ftpClient.Encoding = System.Text.Encoding.GetEncoding("ISO-8859-1");
 
                         }

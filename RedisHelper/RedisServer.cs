@@ -80,10 +80,9 @@ namespace RedisHelper
         {
             try
             {
-                List<string> errList = new List<string>();
-                DateTime queryTime = DateTime.Now;
+                List<string> keyList = new List<string>();
 
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
 
                 var command = "keys";
                 var pattern = "*";
@@ -95,13 +94,13 @@ namespace RedisHelper
                     pattern = PrePattern + "*";
                 }
 
-                var redResult = await redlient.ExecuteAsync(command, pattern);
+                var redResult = await redisClient.ExecuteAsync(command, pattern);
                 // KEYS replies with an array, which is why the raw result can be cast to
                 // RedisKey[]. An empty match gives an empty list, not null.
                 var listred = ((RedisKey[])redResult).ToList();
-                listred.ForEach(m => { errList.Add(m.ToString()); });
+                listred.ForEach(m => { keyList.Add(m.ToString()); });
 
-                return errList;
+                return keyList;
             }
             catch (Exception ex)
             {
@@ -117,15 +116,14 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
-                    res = await redlient.HashDecrementAsync(key, field, value);
+                    res = await redisClient.HashDecrementAsync(key, field, value);
                 }
                 else
                 {
-                    res = redlient.HashDecrement(key, field, value);
+                    res = redisClient.HashDecrement(key, field, value);
                 }
             }
             catch (Exception ex)
@@ -141,15 +139,14 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
-                    res = await redlient.HashDeleteAsync(key, fields);
+                    res = await redisClient.HashDeleteAsync(key, fields);
                 }
                 else
                 {
-                    res = redlient.HashDelete(key, fields);
+                    res = redisClient.HashDelete(key, fields);
                 }
             }
             catch (Exception ex)
@@ -172,9 +169,8 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
-                RedisValue value1 = await redlient.HashGetAsync(key, field);
+                var redisClient = GetRedisClient();
+                RedisValue value1 = await redisClient.HashGetAsync(key, field);
 
                 // A missing key or field yields a null RedisValue, which casts to a null string.
                 // The method then returns default(T) without trying to deserialize.
@@ -198,10 +194,9 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
 
-                var queryResult = await redlient.HashGetAllAsync(key);
+                var queryResult = await redisClient.HashGetAllAsync(key);
                 foreach (var item in queryResult)
                 {
                     // Field names within one hash are unique, so Add never meets a duplicate name
@@ -223,15 +218,14 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
-                    res = await redlient.HashIncrementAsync(key, field, value);
+                    res = await redisClient.HashIncrementAsync(key, field, value);
                 }
                 else
                 {
-                    res = redlient.HashIncrement(key, field, value);
+                    res = redisClient.HashIncrement(key, field, value);
                 }
             }
             catch (Exception ex)
@@ -251,17 +245,16 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 // The return value is true only when the field is new. Overwriting an existing
                 // field returns false even though the write succeeded.
-                res = await redlient.HashSetAsync(key, field, JsonConvert.SerializeObject(model));
+                res = await redisClient.HashSetAsync(key, field, JsonConvert.SerializeObject(model));
                 if (expirtDate.HasValue)
                 {
                     // The expiry covers the whole hash key, not only this field. Each call that
                     // passes a date replaces the previous expiry for every field in the hash. The
                     // local time is converted to UTC before it is sent as an absolute deadline.
-                    redlient.KeyExpire(key, expirtDate.Value.ToUniversalTime());
+                    redisClient.KeyExpire(key, expirtDate.Value.ToUniversalTime());
                 }
             }
             catch (Exception ex)
@@ -277,12 +270,11 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
-                res = redlient.HashSet(key, field, JsonConvert.SerializeObject(model));
+                var redisClient = GetRedisClient();
+                res = redisClient.HashSet(key, field, JsonConvert.SerializeObject(model));
                 if (expirtDate.HasValue)
                 {
-                    redlient.KeyExpire(key, expirtDate.Value.ToUniversalTime());
+                    redisClient.KeyExpire(key, expirtDate.Value.ToUniversalTime());
                 }
             }
             catch (Exception ex)
@@ -298,15 +290,14 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
-                    res = await redlient.KeyDeleteAsync(key);
+                    res = await redisClient.KeyDeleteAsync(key);
                 }
                 else
                 {
-                    res = redlient.KeyDelete(key);
+                    res = redisClient.KeyDelete(key);
                 }
             }
             catch (Exception ex)
@@ -342,15 +333,14 @@ namespace RedisHelper
                     // string. An empty array produces an empty delete.
                     newKey[i] = AddSysCustomKey(key[i]);
                 }
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
-                    res = await redlient.KeyDeleteAsync(newKey);
+                    res = await redisClient.KeyDeleteAsync(newKey);
                 }
                 else
                 {
-                    res = redlient.KeyDelete(newKey);
+                    res = redisClient.KeyDelete(newKey);
                 }
             }
             catch (Exception ex)
@@ -371,11 +361,10 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 // This returns false when the prefixed key does not exist, because there is
                 // nothing to expire.
-                res = await redlient.KeyExpireAsync(key, expirtDate.ToUniversalTime());
+                res = await redisClient.KeyExpireAsync(key, expirtDate.ToUniversalTime());
             }
             catch (Exception ex)
             {
@@ -390,12 +379,11 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 // The stop index is inclusive, so count 10 reads indices 0 to 9. A count of 0
                 // gives stop -1, which the server reads as the last element, so the whole list is
                 // returned.
-                var queryResult = redlient.ListRange(key, 0, count - 1);
+                var queryResult = redisClient.ListRange(key, 0, count - 1);
                 foreach (var item in queryResult)
                 {
                     // Each element must be JSON for T, as written by ListRightPush.
@@ -415,18 +403,17 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
                     // All list elements equal to this exact string are removed, so a JSON-pushed
                     // item only matches its serialized form. The return value is the number of
                     // elements removed.
-                    res = await redlient.ListRemoveAsync(key, value);
+                    res = await redisClient.ListRemoveAsync(key, value);
                 }
                 else
                 {
-                    res = redlient.ListRemove(key, value);
+                    res = redisClient.ListRemove(key, value);
                 }
             }
             catch (Exception ex)
@@ -442,15 +429,14 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
-                    len = await redlient.ListLengthAsync(key);
+                    len = await redisClient.ListLengthAsync(key);
                 }
                 else
                 {
-                    len = redlient.ListLength(key);
+                    len = redisClient.ListLength(key);
                 }
             }
             catch (Exception ex)
@@ -466,24 +452,23 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
-                    var value1 = await redlient.ListLeftPopAsync(key);
+                    var value1 = await redisClient.ListLeftPopAsync(key);
                     // An empty or missing list pops nothing, and default(T) is returned for it.
                     model = value1.IsNullOrEmpty ? default(T) : JsonConvert.DeserializeObject<T>(value1);
                 }
                 else
                 {
-                    var value2 = redlient.ListLeftPop(key);
+                    var value2 = redisClient.ListLeftPop(key);
                     model = value2.IsNullOrEmpty ? default(T) : JsonConvert.DeserializeObject<T>(value2);
                 }
                 // The expiry is applied after the pop, to what remains of the list. If the pop
                 // took the last element, the key no longer exists and the expire returns false.
                 if (exiprtDate.HasValue)
                 {
-                    bool keyExpireResult = await redlient.KeyExpireAsync(key, exiprtDate.Value.ToUniversalTime());
+                    bool keyExpireResult = await redisClient.KeyExpireAsync(key, exiprtDate.Value.ToUniversalTime());
                 }
             }
             catch (Exception ex)
@@ -500,19 +485,18 @@ namespace RedisHelper
             {
                 key = AddSysCustomKey(key);
                 string value = JsonConvert.SerializeObject(model);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
-                    result = await redlient.ListRightPushAsync(key, value);
+                    result = await redisClient.ListRightPushAsync(key, value);
                 }
                 else
                 {
-                    result = redlient.ListRightPush(key, value);
+                    result = redisClient.ListRightPush(key, value);
                 }
                 if (exiprtDate.HasValue)
                 {
-                    bool keyExpireResult = await redlient.KeyExpireAsync(key, exiprtDate.Value.ToUniversalTime());
+                    bool keyExpireResult = await redisClient.KeyExpireAsync(key, exiprtDate.Value.ToUniversalTime());
                 }
             }
             catch (Exception ex)
@@ -542,19 +526,18 @@ namespace RedisHelper
                     // their order at the tail.
                     values[num++] = JsonConvert.SerializeObject(item);
                 }
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
-                    result = await redlient.ListRightPushAsync(key, values);
+                    result = await redisClient.ListRightPushAsync(key, values);
                 }
                 else
                 {
-                    result = redlient.ListRightPush(key, values);
+                    result = redisClient.ListRightPush(key, values);
                 }
                 if (exiprtDate.HasValue)
                 {
-                    bool keyExpireResult = await redlient.KeyExpireAsync(key, exiprtDate.Value.ToUniversalTime());
+                    bool keyExpireResult = await redisClient.KeyExpireAsync(key, exiprtDate.Value.ToUniversalTime());
                 }
             }
             catch (Exception ex)
@@ -574,23 +557,22 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
                     // The return value is the string's length after the append. A missing key is
                     // treated as empty.
-                    res = await redlient.StringAppendAsync(key, value);
+                    res = await redisClient.StringAppendAsync(key, value);
                 }
                 else
                 {
-                    res = redlient.StringAppend(key, value);
+                    res = redisClient.StringAppend(key, value);
                 }
                 // The expiry is set by a second command after the append, so the two steps are not
                 // atomic. Without a date, any existing expiry on the key is left as it was.
                 if (expireDate.HasValue)
                 {
-                    bool keyExpireResult = await redlient.KeyExpireAsync(key, expireDate.Value.ToUniversalTime());
+                    bool keyExpireResult = await redisClient.KeyExpireAsync(key, expireDate.Value.ToUniversalTime());
                 }
             }
             catch (Exception ex)
@@ -607,22 +589,21 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
                     // The stored value must parse as a number, otherwise the server rejects the
                     // call. Counters are stored as plain numbers, which StringGet<T> can still
                     // read as JSON numbers, e.g. "5" into double.
-                    res = await redlient.StringDecrementAsync(key, value);
+                    res = await redisClient.StringDecrementAsync(key, value);
                 }
                 else
                 {
-                    res = redlient.StringDecrement(key, value);
+                    res = redisClient.StringDecrement(key, value);
                 }
                 if (expireDate.HasValue)
                 {
-                    bool keyExpireResult = await redlient.KeyExpireAsync(key, expireDate.Value.ToUniversalTime());
+                    bool keyExpireResult = await redisClient.KeyExpireAsync(key, expireDate.Value.ToUniversalTime());
                 }
             }
             catch (Exception ex)
@@ -638,8 +619,8 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                var redlient = GetRedisClient();
-                return redlient.KeyExists(key);
+                var redisClient = GetRedisClient();
+                return redisClient.KeyExists(key);
             }
             catch (Exception ex)
             {
@@ -652,8 +633,8 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                var redlient = GetRedisClient();
-                return await redlient.KeyExistsAsync(key);
+                var redisClient = GetRedisClient();
+                return await redisClient.KeyExistsAsync(key);
             }
             catch (Exception ex)
             {
@@ -667,9 +648,8 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
-                var value1 = await redlient.StringGetAsync(key);
+                var redisClient = GetRedisClient();
+                var value1 = await redisClient.StringGetAsync(key);
 
                 // A missing key becomes a null string, and default(T) is returned for it.
                 string value = (string)value1;
@@ -692,9 +672,8 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
-                var value1 = await redlient.StringGetAsync(key);
+                var redisClient = GetRedisClient();
+                var value1 = await redisClient.StringGetAsync(key);
 
                 string value = (string)value1;
                 if (string.IsNullOrEmpty(value))
@@ -718,20 +697,19 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
                     // A missing key starts from 0, so incrementing it by the default 1 returns 1.
-                    res =  await redlient.StringIncrementAsync(key, value);
+                    res =  await redisClient.StringIncrementAsync(key, value);
                 }
                 else
                 {
-                    res = redlient.StringIncrement(key, value);
+                    res = redisClient.StringIncrement(key, value);
                 }
                 if (expireDate.HasValue)
                 {
-                    bool keyExpireResult = await redlient.KeyExpireAsync(key, expireDate.Value.ToUniversalTime());
+                    bool keyExpireResult = await redisClient.KeyExpireAsync(key, expireDate.Value.ToUniversalTime());
                 }
             }
             catch (Exception ex)
@@ -749,17 +727,16 @@ namespace RedisHelper
             {
                 key = AddSysCustomKey(key);
                 string value = JsonConvert.SerializeObject(model);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
                     // A null exiprt stores the value without an expiry. A plain SET also drops any
                     // expiry the key had before.
-                    res = await redlient.StringSetAsync(key, value, exiprt);
+                    res = await redisClient.StringSetAsync(key, value, exiprt);
                 }
                 else
                 {
-                    res = redlient.StringSet(key, value, exiprt);
+                    res = redisClient.StringSet(key, value, exiprt);
                 }
             }
             catch (Exception ex)
@@ -778,15 +755,14 @@ namespace RedisHelper
                 // The whole list is stored as one JSON string. This is separate from the server
                 // list type used by the List* methods.
                 string value = JsonConvert.SerializeObject(model);
-                DateTime queryTime = DateTime.Now;
-                var redlient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 if (asy)
                 {
-                    res = await redlient.StringSetAsync(key, value, exiprt);
+                    res = await redisClient.StringSetAsync(key, value, exiprt);
                 }
                 else
                 {
-                    res = redlient.StringSet(key, value, exiprt);
+                    res = redisClient.StringSet(key, value, exiprt);
                 }
             }
             catch (Exception ex)
@@ -811,11 +787,10 @@ namespace RedisHelper
                 // identical JSON each time, with the same property order and formatting, for add,
                 // remove and contains to match.
                 string value = JsonConvert.SerializeObject(model);
-                DateTime queryTime = DateTime.Now;
-                var polient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 // This returns false when the member was already present, so a duplicate add is
                 // not an error.
-                result = await polient.SetAddAsync(key, value);
+                result = await redisClient.SetAddAsync(key, value);
             }
             catch (Exception ex)
             {
@@ -830,10 +805,10 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                var polient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 // The raw string is stored as-is, not JSON-encoded. SetMembersAsync<T> would still
                 // try to parse each member as JSON.
-                result = await polient.SetAddAsync(key, value);
+                result = await redisClient.SetAddAsync(key, value);
             }
             catch (Exception ex)
             {
@@ -854,10 +829,9 @@ namespace RedisHelper
             {
                 key = AddSysCustomKey(key);
                 string value = JsonConvert.SerializeObject(model);
-                DateTime queryTime = DateTime.Now;
-                var polient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 // This returns false when the member was not in the set.
-                result = await polient.SetRemoveAsync(key, value);
+                result = await redisClient.SetRemoveAsync(key, value);
             }
             catch (Exception ex)
             {
@@ -877,9 +851,9 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                var polient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 // A missing key counts as an empty set and returns 0.
-                result = await polient.SetLengthAsync(key);
+                result = await redisClient.SetLengthAsync(key);
             }
             catch (Exception ex)
             {
@@ -899,11 +873,11 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                var polient = GetRedisClient();
+                var redisClient = GetRedisClient();
                 string value = JsonConvert.SerializeObject(model);
                 // The model is serialized the same way as in SetAddAsync, so only identical JSON
                 // text counts as contained.
-                result = await polient.SetContainsAsync(key, value);
+                result = await redisClient.SetContainsAsync(key, value);
             }
             catch (Exception ex)
             {
@@ -923,8 +897,8 @@ namespace RedisHelper
             try
             {
                 key = AddSysCustomKey(key);
-                var polient = GetRedisClient();
-                RedisValue[] result = await polient.SetMembersAsync(key);
+                var redisClient = GetRedisClient();
+                RedisValue[] result = await redisClient.SetMembersAsync(key);
                 result.ToList().ForEach(m =>
                 {
                     string str = m.ToString();
