@@ -48,8 +48,8 @@ namespace PCUpdate
                     {
                         foreach (var dir in allDirs)
                         {
-                            var dirName = new DirectoryInfo(dir);
-                            var destDir = Directory.GetCurrentDirectory() + "\\" + dirName.Name;
+                            var dirInfo = new DirectoryInfo(dir);
+                            var destDir = Directory.GetCurrentDirectory() + "\\" + dirInfo.Name;
                             WriteLog($"更新目录：{dir}目标目录：{destDir}");
                             CopyEntireDir(dir, destDir);
                         }
@@ -57,10 +57,10 @@ namespace PCUpdate
 
                     // Without a second "|" segment the restart target defaults to
                     // PCNetStation.exe, e.g. "v2" alone restarts PCNetStation.exe.
-                    string updateBotPath = (param.Length > 1 ? param[1] : null) ?? "PCNetStation.exe";
-                    string updateExePath = Path.Combine(Directory.GetCurrentDirectory(), updateBotPath);
+                    string startFileName = (param.Length > 1 ? param[1] : null) ?? "PCNetStation.exe";
+                    string updateExePath = Path.Combine(Directory.GetCurrentDirectory(), startFileName);
                     //启动exe更新应用
-                    WriteLog($"更新文件成功，打开 {updateBotPath} : " + updateExePath);
+                    WriteLog($"更新文件成功，打开 {startFileName} : " + updateExePath);
                     Process.Start(updateExePath);
                 }
             }
