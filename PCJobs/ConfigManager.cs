@@ -14,12 +14,12 @@ namespace PCJobs
         /// <summary>
         /// Redis连接字符串
         /// </summary>
-        private readonly static string _redis_server_session = System.Configuration.ConfigurationManager.AppSettings["RedisConnectionString"];
+        private readonly static string _redis_server_addr = System.Configuration.ConfigurationManager.AppSettings["RedisConnectionString"];
 
         /// <summary>
         /// Redis连接地址
         /// </summary>
-        public static string redis_server_addr { get { return _redis_server_session; } }
+        public static string redis_server_addr { get { return _redis_server_addr; } }
         /// <summary>
         /// 订单文件夹
         /// </summary>

@@ -20,7 +20,7 @@ namespace PCJobs
     /// </summary>
     public class ConsumerHandler
     {
-        private static string _rabbitMaHost;
+        private static string _rabbitMqHost;
         private static string _userlogin;
         private readonly RabbitMq.RabbitConsumerToPcStation _rabbit;
         private readonly UploadFile _uploadFile;
@@ -46,11 +46,11 @@ namespace PCJobs
 
         #region public methods of instance method
 
-        public ConsumerHandler(string rabbitMaHost)
+        public ConsumerHandler(string rabbitMqHost)
         {
-            _rabbitMaHost = rabbitMaHost;
+            _rabbitMqHost = rabbitMqHost;
             _userlogin = ConfigManager.RetoucherID;
-            _rabbit = new RabbitMq.RabbitConsumerToPcStation(_rabbitMaHost);
+            _rabbit = new RabbitMq.RabbitConsumerToPcStation(_rabbitMqHost);
             _uploadFile = new UploadFile(ConfigManager.ApiServerAdress);
         }
 
@@ -75,7 +75,7 @@ namespace PCJobs
             OnFinish?.Invoke("下载", true, "");
         }
 
-        private void UplaodItemChange(Action action, string order_num)
+        private void UploadItemChange(Action action, string order_num)
         {
             Task.Run(() =>
             {
@@ -272,13 +272,13 @@ namespace PCJobs
                     // Without a customer name the folder is just the order number. An underscore
                     // is added only when a name is present.
                     var customer_name_str = string.IsNullOrWhiteSpace(customer_name) ? "" : "_" + customer_name;
-                    var downloadFilePath1 = ConfigManager.PCDir + "\\" + order_num + customer_name_str + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.下载转档图片];
-                    if (!IsInsidePCDir(downloadFilePath1)) return;
-                    if (!Directory.Exists(downloadFilePath1)) { Directory.CreateDirectory(downloadFilePath1); }
+                    var downloadConvertedFilePath = ConfigManager.PCDir + "\\" + order_num + customer_name_str + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.下载转档图片];
+                    if (!IsInsidePCDir(downloadConvertedFilePath)) return;
+                    if (!Directory.Exists(downloadConvertedFilePath)) { Directory.CreateDirectory(downloadConvertedFilePath); }
 
-                    var downloadUploadFilePath2 = ConfigManager.PCDir + "\\" + order_num + customer_name_str + "\\文件上传\\" + Model.UploadFloderPath.uppairs[(int)Enum.UploadFloderPathEnum.上传转档后的工程文件];
-                    if (!IsInsidePCDir(downloadUploadFilePath2)) return;
-                    if (!Directory.Exists(downloadUploadFilePath2)) { Directory.CreateDirectory(downloadUploadFilePath2); }
+                    var uploadConvertedFilePath = ConfigManager.PCDir + "\\" + order_num + customer_name_str + "\\文件上传\\" + Model.UploadFloderPath.uppairs[(int)Enum.UploadFloderPathEnum.上传转档后的工程文件];
+                    if (!IsInsidePCDir(uploadConvertedFilePath)) return;
+                    if (!Directory.Exists(uploadConvertedFilePath)) { Directory.CreateDirectory(uploadConvertedFilePath); }
 
                     var uploadPlateFilePath = ConfigManager.PCDir + "\\" + order_num + customer_name_str + "\\文件上传\\" + Model.UploadFloderPath.uppairs[(int)Enum.UploadFloderPathEnum.上传精修图后的工程文件];
                     if (!IsInsidePCDir(uploadPlateFilePath)) return;
@@ -332,7 +332,7 @@ namespace PCJobs
         public void zduploadingConsumer(string jsonObj, string guid, bool isContinue = false)
         {
             var endInfo = JsonConvert.DeserializeObject<Model.EndInfoModel>(jsonObj);
-            UplaodItemChange(() =>
+            UploadItemChange(() =>
             {
                 try
                 {
@@ -382,7 +382,7 @@ namespace PCJobs
         private void jingxiuuploadConsumer(string jsonObj, string guid, bool isContinue = false)
         {
             var xiuInfo = JsonConvert.DeserializeObject<Model.JingXiuInfo>(jsonObj);
-            UplaodItemChange(() =>
+            UploadItemChange(() =>
             {
                 try
                 {
@@ -437,27 +437,27 @@ namespace PCJobs
 
         private void webPageDownloadConsumer(string jsonObj, string guid, bool isContinue = false)
         {
-            var webPageDates = JsonConvert.DeserializeObject<Model.WebPageDownloadModel>(jsonObj);
+            var webPageData = JsonConvert.DeserializeObject<Model.WebPageDownloadModel>(jsonObj);
             var cPhotos = new Model.BeginInfoModel()
             {
-                customer_name = webPageDates.customerName,
-                order_num = webPageDates.orderNum,
+                customer_name = webPageData.customerName,
+                order_num = webPageData.orderNum,
             };
             // Maps imageType 1 to 4 to a procedure. Any other value leaves procedure_value at its
             // default.
-            if (webPageDates.imageType == 1)
+            if (webPageData.imageType == 1)
                 cPhotos.procedure_value = Enum.ProcedureValueEnum.转档;
-            if (webPageDates.imageType == 2)
+            if (webPageData.imageType == 2)
                 cPhotos.procedure_value = Enum.ProcedureValueEnum.精修;
-            if (webPageDates.imageType == 3)
+            if (webPageData.imageType == 3)
                 cPhotos.procedure_value = Enum.ProcedureValueEnum.审核;
-            if (webPageDates.imageType == 4)
+            if (webPageData.imageType == 4)
                 cPhotos.procedure_value = Enum.ProcedureValueEnum.套版设计;
 
             cPhotos.originImages = new List<Model.OriginImageInfo>();
             // The file name is stored without its extension, and the URL is used as the download
             // path.
-            var downloadImages = webPageDates.downloadImages.Select(x => new Model.OriginImageInfo()
+            var downloadImages = webPageData.downloadImages.Select(x => new Model.OriginImageInfo()
             {
                 file_name = System.IO.Path.GetFileNameWithoutExtension(x.downloadFileName),
                 file_path = x.downloadFileUrl

@@ -79,7 +79,7 @@ namespace PCJobs
                     List<string> pathList = task.ImagePath;
                     string customername = task.CustomerName;
                     string customerfolder = string.IsNullOrWhiteSpace(customername) ? "" : "_" + customername;
-                    ProcedureValueEnum taskId = task.ProcSatus;
+                    ProcedureValueEnum procedureValue = task.ProcSatus;
                     //任务写入工作目录
                     string orderFloder = ConfigManager.PCDir + "\\" + order_num + "\\";
                     string localFloder = "";
@@ -94,7 +94,7 @@ namespace PCJobs
                     }
                     else
                     {
-                        localFloder = ConfigManager.PCDir + "\\" + order_num + customerfolder + "\\文件下载\\" + DownloadFloderPath.dnpairs[(int)taskId];
+                        localFloder = ConfigManager.PCDir + "\\" + order_num + customerfolder + "\\文件下载\\" + DownloadFloderPath.dnpairs[(int)procedureValue];
                     }
                     // The old contents of the target folder are removed before the download
                     // starts, so images from a previous run are not mixed with new ones.
@@ -139,7 +139,7 @@ namespace PCJobs
                     var subscribe = new AssignSubscribeModel
                     {
                         OrderNum = order_num,
-                        ProcSatus = taskId,
+                        ProcSatus = procedureValue,
                         RetoucherID = ConfigManager.RetoucherID,
                         CustomerName = customername
                     };
@@ -148,7 +148,7 @@ namespace PCJobs
                     RedisHelper.Common.DownloadJobWriteLog("文件下载信息" + jsonStr + "：发布成功");
                     ExceptionlessClient.Default.SubmitLog("文件下载信息" + jsonStr + "：发布成功");
                     //修图员重启进程的时候首先删除上次操作遗留的文件
-                    string upLocalFloder = ConfigManager.PCDir + "\\" + order_num + customerfolder + "\\文件上传\\" + UploadFloderPath.uppairs[(int)taskId];
+                    string upLocalFloder = ConfigManager.PCDir + "\\" + order_num + customerfolder + "\\文件上传\\" + UploadFloderPath.uppairs[(int)procedureValue];
                     if (isOrderFloder)
                     {
                         upLocalFloder = orderFloder + "成品\\";

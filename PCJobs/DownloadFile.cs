@@ -113,13 +113,13 @@ namespace PCJobs
             var procedure_value = orders.procedure_value;
             string DnLocalFolderPath= ConfigManager.PCDir + "\\" + order_num  + "\\";
             string path = "";
-            var flag = false;
+            var isOrderFloder = false;
             // An existing bare order folder selects the older layout ("待修图" to download into, "成品"
             // to upload from); otherwise the customer-suffixed "文件下载"/"文件上传" layout is built.
             if (Directory.Exists(DnLocalFolderPath))
             {
                 path = DnLocalFolderPath + "待修图\\";
-                flag = true;
+                isOrderFloder = true;
             }
             else
             {
@@ -127,7 +127,7 @@ namespace PCJobs
                 // procedure.
                 if (orders.is_automatic == 2)
                 {
-                    path = ConfigManager.PCDir + "\\" + order_num + customPath + "\\文件下载\\" + DownloadFloderPath.dnpairs[10];
+                    path = ConfigManager.PCDir + "\\" + order_num + customPath + "\\文件下载\\" + DownloadFloderPath.dnpairs[(int)DownloadFloderPathEnum.下载原图文件];
                 }
                 else
                 {
@@ -135,7 +135,7 @@ namespace PCJobs
                 }
             }
             string upload_url = ConfigManager.PCDir + "\\" + order_num + customPath + "\\文件上传\\" + UploadFloderPath.uppairs[(int)procedure_value];
-            if (flag)
+            if (isOrderFloder)
             {
                 upload_url = DnLocalFolderPath + "成品\\";
             }
@@ -159,10 +159,10 @@ namespace PCJobs
             }
             if (procedure_value == ProcedureValueEnum.精修)
             {
-                string upload_pervent_url = ConfigManager.PCDir + "\\" + order_num + customPath + "\\文件上传\\" + UploadFloderPath.uppairs[50];
-                if (!Directory.Exists(upload_pervent_url))
+                string upload_revise_url = ConfigManager.PCDir + "\\" + order_num + customPath + "\\文件上传\\" + UploadFloderPath.uppairs[(int)ProcedureValueEnum.审核];
+                if (!Directory.Exists(upload_revise_url))
                 {
-                    Directory.CreateDirectory(upload_pervent_url);
+                    Directory.CreateDirectory(upload_revise_url);
                 }
             }
 
@@ -213,9 +213,9 @@ namespace PCJobs
                 imageAdresList = imageAdresList.Except(outEnd).ToList();//重新计算需要下载的文件列表
             }
 
-            int cout = 0;
+            int count = 0;
             //开始下载
-            int imageSchedule = cout + existCount;
+            int imageSchedule = count + existCount;
             Common.DownloadLog("获取订单" + order_num + " 开始真正下载");
             List<Task> tsks = new List<Task>();
             var failed = failDnList;
@@ -242,9 +242,9 @@ namespace PCJobs
                         // counted; other kinds are deleted and downloaded again.
                         if(saveFloder == "原图" || saveFloder == "初修图")
                         {
-                            Interlocked.Increment(ref cout);
+                            Interlocked.Increment(ref count);
                             DownFileQueueDal.UpdateDownloadState(order_num, Path.GetFileName(path2));//更新数据状态为已下载
-                            imageSchedule = cout + existCount;
+                            imageSchedule = count + existCount;
                             TaskScheTableHandler.UpdateGridData(2, new TaskScheduleModel()
                             {
                                 imageSchedule = imageSchedule,
@@ -275,13 +275,13 @@ namespace PCJobs
                              lock (failed) failed.Add(item);
                              return;
                          }
-                         Interlocked.Increment(ref cout);
+                         Interlocked.Increment(ref count);
                          Common.GalsavanImgDLWriteLog(path2 + "  " + saveFloder + "图片下载结束");
                          Common.DownloadLog(orderNo + "下载成功：" + imageAdresList.Count + "/" + imageSchedule + "-----" + path2);
                          DownFileQueueDal.UpdateDownloadState(order_num, Path.GetFileName(path2));//更新数据状态为已下载
                          // imageSchedule is shared by the tasks without locking, so the grid may
                          // briefly show a lower value.
-                         imageSchedule = cout + existCount;
+                         imageSchedule = count + existCount;
                          Common.DownloadLog(string.Format("获取订单{0}下载的进度 {1}", order_num, imageSchedule));
                          TaskScheTableHandler.UpdateGridData(2, new TaskScheduleModel()
                          {
@@ -301,12 +301,12 @@ namespace PCJobs
             Task.WaitAll(tsks.ToArray());
             // On full success the queue rows are deleted, so the next call for this order starts a
             // fresh queue.
-            if (cout == imageAdresList.Count)
+            if (count == imageAdresList.Count)
             {
 
                 Success = true;
                 sw.Stop();
-                Common.GalsavanImgDLWriteLog(string.Format("{0} 订单{1}图片下载结束，共{2}张，总共用时{3}（毫秒）", orderNo, saveFloder, cout, sw.ElapsedMilliseconds));
+                Common.GalsavanImgDLWriteLog(string.Format("{0} 订单{1}图片下载结束，共{2}张，总共用时{3}（毫秒）", orderNo, saveFloder, count, sw.ElapsedMilliseconds));
                 //删除队列数据
                 DownFileQueueDal.DelScheduleDetail(order_num);
             }
@@ -330,7 +330,7 @@ namespace PCJobs
                 if (sw.IsRunning)
                 {
                     sw.Stop();
-                    Common.GalsavanImgDLWriteLog(string.Format("{0} 订单{1}图片下载结束（有失败{2}张），共{3}张，总共用时{4}（毫秒）", orderNo, saveFloder, failCount, cout, sw.ElapsedMilliseconds));
+                    Common.GalsavanImgDLWriteLog(string.Format("{0} 订单{1}图片下载结束（有失败{2}张），共{3}张，总共用时{4}（毫秒）", orderNo, saveFloder, failCount, count, sw.ElapsedMilliseconds));
 
                 }
             }

@@ -31,25 +31,25 @@ namespace PCJobs
             // The suffix is added only for a non-blank customer, so the folder is either order_num
             // or order_num_customer.
             customStr = string.IsNullOrWhiteSpace(customStr) ? "" : ("_" + customStr);
-            var originFilePath = ConfigManager.PCDir + "\\" + order_num + customStr + "\\文件下载\\" + DownloadFloderPath.dnpairs[40];
-            if (!Directory.Exists(originFilePath))
+            var chuxiuFilePath = ConfigManager.PCDir + "\\" + order_num + customStr + "\\文件下载\\" + DownloadFloderPath.dnpairs[(int)Enum.ProcedureValueEnum.精修];
+            if (!Directory.Exists(chuxiuFilePath))
             {
-                Directory.CreateDirectory(originFilePath);
+                Directory.CreateDirectory(chuxiuFilePath);
             }
 
-            var upOriginFilePath = ConfigManager.PCDir + "\\" + order_num + customStr + "\\文件上传\\" + UploadFloderPath.uppairs[40];
-            if (!Directory.Exists(upOriginFilePath))
+            var upFineFilePath = ConfigManager.PCDir + "\\" + order_num + customStr + "\\文件上传\\" + UploadFloderPath.uppairs[(int)Enum.ProcedureValueEnum.精修];
+            if (!Directory.Exists(upFineFilePath))
             {
-                Directory.CreateDirectory(upOriginFilePath);
+                Directory.CreateDirectory(upFineFilePath);
             }
 
-            var upChuxiubFilePath = ConfigManager.PCDir + "\\" + order_num + customStr + "\\文件上传\\" + UploadFloderPath.uppairs[50];
-            if (!Directory.Exists(upChuxiubFilePath))
+            var upReviseFilePath = ConfigManager.PCDir + "\\" + order_num + customStr + "\\文件上传\\" + UploadFloderPath.uppairs[(int)Enum.ProcedureValueEnum.审核];
+            if (!Directory.Exists(upReviseFilePath))
             {
-                Directory.CreateDirectory(upChuxiubFilePath);
+                Directory.CreateDirectory(upReviseFilePath);
             }
 
-            var imgs = Directory.EnumerateFiles(originFilePath).ToList();
+            var imgs = Directory.EnumerateFiles(chuxiuFilePath).ToList();
             // Only image files count toward targetCount, and a targetCount of zero or less skips
             // downloading.
             imgs = imgs.Where(m => Common.IsImageFile(m)).ToList();
@@ -68,14 +68,14 @@ namespace PCJobs
                 });
                 var apiParam = JsonConvert.SerializeObject(getCPhotosParams);
                 Common.DownloadLog("获取初修地址的接口参数：" + apiParam);
-                var getcPhoreResult = webApiHelper.GetGalsavanPhotos(apiParam);
-                Common.DownloadLog("获取初修地址的返回：" + JsonConvert.SerializeObject(getcPhoreResult));
+                var photosResult = webApiHelper.GetGalsavanPhotos(apiParam);
+                Common.DownloadLog("获取初修地址的返回：" + JsonConvert.SerializeObject(photosResult));
                 BeginInfoModel bm = new BeginInfoModel
                 {
                     customer_name = customer_name,
                     order_num = order_num,
                     procedure_value = Enum.ProcedureValueEnum.精修,
-                    originImages = getcPhoreResult.data?.FirstOrDefault()?.originImages,
+                    originImages = photosResult.data?.FirstOrDefault()?.originImages,
                 };
                 DownloadFile file = new DownloadFile(bm);
                 file.Download("初修图", false);
@@ -90,7 +90,7 @@ namespace PCJobs
                 // Returns true only when enough images are already local; the download branch
                 // returns false even after fetching.
                 result = true;
-                webApiHelper.UpdateProcedureState(order_num, 0, 2, 40);
+                webApiHelper.UpdateProcedureState(order_num, 0, 2, (int)Enum.ProcedureValueEnum.精修);
 
             }
 

@@ -78,11 +78,11 @@ namespace PCJobs
             var customer_name = photos.customer_name?.Trim();
             if (photos.originImages == null) photos.originImages = new List<Model.OriginImageInfo>();
 
-            var originDirPath = ConfigManager.PCDir + "\\" + order_num + "_" + customer_name + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.套版文件];
-            var downloadTaoBanFilePath = ConfigManager.PCDir + "\\" + order_num + "_" + customer_name + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.下载原图文件];
+            var plateDirPath = ConfigManager.PCDir + "\\" + order_num + "_" + customer_name + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.套版文件];
+            var originDirPath = ConfigManager.PCDir + "\\" + order_num + "_" + customer_name + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.下载原图文件];
             var downloadJingXiuFilePath = ConfigManager.PCDir + "\\" + order_num + "_" + customer_name + "\\文件下载\\" + Model.DownloadFloderPath.dnpairs[(int)Enum.DownloadFloderPathEnum.下载精修图文件];
             var uploadPlateFilePath = ConfigManager.PCDir + "\\" + order_num + "_" + customer_name + "\\文件上传\\" + Model.UploadFloderPath.uppairs[(int)Enum.UploadFloderPathEnum.上传精修图后的工程文件];
-            if (!IsInsidePCDir(originDirPath) || !IsInsidePCDir(downloadTaoBanFilePath) || !IsInsidePCDir(downloadJingXiuFilePath) || !IsInsidePCDir(uploadPlateFilePath)) return result;
+            if (!IsInsidePCDir(plateDirPath) || !IsInsidePCDir(originDirPath) || !IsInsidePCDir(downloadJingXiuFilePath) || !IsInsidePCDir(uploadPlateFilePath)) return result;
 
             // The source folder is chosen by which folder already holds exactly the expected
             // number of images: the fine-image folder first, then the original-image folder.
@@ -96,12 +96,11 @@ namespace PCJobs
                 {
 
                     var originOldPath = downloadJingXiuFilePath + "\\" + item.file_name;
-                    var finedirpath = originDirPath + "\\" + item.origin_order_lineno.Substring(item.origin_order_lineno.Length - 3) + "-" + item.product_name;
+                    var finedirpath = plateDirPath + "\\" + item.origin_order_lineno.Substring(item.origin_order_lineno.Length - 3) + "-" + item.product_name;
                     var originOldPathExt = originOldPath + "." + item.file_ext;
                     var originNewPath = finedirpath + "\\" + item.file_name +"."+ item.file_ext;
                     if (!IsInsidePCDir(finedirpath) || !IsInsidePCDir(originOldPathExt) || !IsInsidePCDir(originNewPath)) continue;
                     if (!Directory.Exists(finedirpath)) Directory.CreateDirectory(finedirpath);
-                    var originNewPathExt = uploadPlateFilePath + "\\" + item.file_name + "." + item.file_ext;
                     if (!System.IO.File.Exists(originNewPath))
                     {
                         // A file in the plate upload folder with the same name, compared without
@@ -134,7 +133,7 @@ namespace PCJobs
             }
             else 
             {
-                var num2 = Directory.EnumerateFiles(downloadTaoBanFilePath).Where(m => RedisHelper.Common.IsImageFile(m)).Count();
+                var num2 = Directory.EnumerateFiles(originDirPath).Where(m => RedisHelper.Common.IsImageFile(m)).Count();
                 if (num2 == photos.originImages.Count)
                 {
                     var filesuuploadFine = Directory.EnumerateFiles(uploadPlateFilePath).Where(m => RedisHelper.Common.IsImageFile(m)).ToList();
@@ -142,13 +141,12 @@ namespace PCJobs
                     foreach (var item in plateToFineImages)
                     {
 
-                        var originOldPath = downloadTaoBanFilePath + "\\" + item.file_name;
-                        var finedirpath = originDirPath + "\\" + item.origin_order_lineno.Substring(item.origin_order_lineno.Length - 3) + "-" + item.product_name;
+                        var originOldPath = originDirPath + "\\" + item.file_name;
+                        var finedirpath = plateDirPath + "\\" + item.origin_order_lineno.Substring(item.origin_order_lineno.Length - 3) + "-" + item.product_name;
                         var originOldPathExt = originOldPath + "." + item.file_ext;
                         var originNewPath = finedirpath + "\\" + item.file_name + "." + item.file_ext;
                         if (!IsInsidePCDir(finedirpath) || !IsInsidePCDir(originOldPathExt) || !IsInsidePCDir(originNewPath)) continue;
                         if (!Directory.Exists(finedirpath)) Directory.CreateDirectory(finedirpath);
-                        var originNewPathExt = uploadPlateFilePath + "\\" + item.file_name + "." + item.file_ext;
                         if (!System.IO.File.Exists(originNewPath))
                         {
                             var savefilepath2 = filesuuploadFine.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m).Equals(item.file_name, StringComparison.CurrentCultureIgnoreCase));
@@ -191,8 +189,8 @@ namespace PCJobs
                     foreach (var item in plateToFineImages)
                     {
 
-                        var originOldPath = originDirPath + "\\" + item.file_name;
-                        var finedirpath = originDirPath + "\\" + item.origin_order_lineno.Substring(item.origin_order_lineno.Length - 3) + "-" + item.product_name;
+                        var originOldPath = plateDirPath + "\\" + item.file_name;
+                        var finedirpath = plateDirPath + "\\" + item.origin_order_lineno.Substring(item.origin_order_lineno.Length - 3) + "-" + item.product_name;
                         var originOldPathExt = originOldPath + "." + item.file_ext;
                         var originNewPath = finedirpath + "\\" + item.file_name + "." + item.file_ext;
                         if (!IsInsidePCDir(finedirpath) || !IsInsidePCDir(originOldPathExt) || !IsInsidePCDir(originNewPath)) continue;

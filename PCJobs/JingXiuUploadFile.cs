@@ -29,7 +29,7 @@ namespace PCJobs
         /// </summary>
         public bool PostUploadImg(List<GetTaskFinishedInfoModel> finishedInfoModels, List<string> ImagePath, OrderStateEnum? order_state = null,int ImgTotal=0,bool isReset=false,bool isContinue =false, string customName = "")
         {
-            bool b = false;
+            bool finished = false;
             foreach (var model in finishedInfoModels)
             {
                 string order_num = model.order_num;
@@ -58,7 +58,7 @@ namespace PCJobs
 
                         // After this, ImagePath holds only image files, so every count below
                         // compares against the filtered number.
-                        ImagePath = (List<string>)ImagePath.Where(m => RedisHelper.Common.IsImageFile(m)).ToList();//过滤出图片文件进行上传
+                        ImagePath = ImagePath.Where(m => RedisHelper.Common.IsImageFile(m)).ToList();//过滤出图片文件进行上传
                         //1.创建精修图文件清单-获取文件编号
                         string orderPath = string.IsNullOrWhiteSpace(customName) ? order_num : order_num + "_" + customName;
                         // Without a stage value, 40 is used to pick the upload folder; the
@@ -87,7 +87,7 @@ namespace PCJobs
                         if (string.IsNullOrWhiteSpace(token))
                         {
                             RedisHelper.Common.UploadJobWriteLog("精修上传阶段 获取文件中台Token失败，上传失败！");
-                            return b;
+                            return finished;
                         }
                         //获取图片关联的 产品行关联
                         var ordernolinenoList = model.orderImages.ConvertAll(m => m.origin_order_lineno)?.Distinct().ToList();
@@ -216,21 +216,21 @@ namespace PCJobs
                                     RedisHelper.Common.UploadJobWriteLog("精修图上传 文件中台上传精修图片 返回结果：" + JsonConvert.SerializeObject(uploadres));
                                     if (uploadres.code == 200)
                                     {
-                                        var rees = uploadres.data;
+                                        var uploadedFile = uploadres.data;
                                         var imgPathInfo = new List<BasicFileInfoViewModel>()
                                         {
                                             new BasicFileInfoViewModel()
                                             {
-                                                FileId=rees.fileId.Value,
+                                                FileId=uploadedFile.fileId.Value,
                                                 FileListNo=fileListNo,
                                                 FileMD5=filemd5,
                                                 FileName=tfilename,
                                                 FileSize=(int)fileLength,
-                                                FileURL=rees.url,
+                                                FileURL=uploadedFile.url,
                                                 ImageType=ImageTypeDefineEnum.Fine,
                                                 OriginalFileName=filename,
                                                 OriginFileId= tmodel?.ref_file_id,
-                                                ThumbInfos= rees.thumbs.Select(m=>new BaseThumbInfoViewModel()
+                                                ThumbInfos= uploadedFile.thumbs.Select(m=>new BaseThumbInfoViewModel()
                                                 {
                                                    Height=m.height,ThumbFileId=m.fileId.Value,ThumbSize=Convert.ToInt32(m.thumbnSize),ThumbURL=m.url,Width=m.width.Value
                                                 }).ToList()
@@ -274,21 +274,21 @@ namespace PCJobs
                                             RedisHelper.Common.UploadJobWriteLog("(重试)文件中台上传精修图片 返回结果：" + JsonConvert.SerializeObject(uploadres));
                                             if (uploadres.code == 200)
                                             {
-                                                var rees = uploadres.data;
+                                                var uploadedFile = uploadres.data;
                                                 var imgPathInfo = new List<BasicFileInfoViewModel>()
                                         {
                                             new BasicFileInfoViewModel()
                                             {
-                                                FileId=rees.fileId.Value,
+                                                FileId=uploadedFile.fileId.Value,
                                                 FileListNo=fileListNo,
                                                 FileMD5=filemd5,
                                                 FileName=tfilename,
                                                 FileSize=(int)fileLength,
-                                                FileURL=rees.url,
+                                                FileURL=uploadedFile.url,
                                                 ImageType=ImageTypeDefineEnum.Fine,
                                                 OriginalFileName=filename,
                                                 OriginFileId= tmodel?.ref_file_id,
-                                                ThumbInfos= rees.thumbs.Select(m=>new BaseThumbInfoViewModel()
+                                                ThumbInfos= uploadedFile.thumbs.Select(m=>new BaseThumbInfoViewModel()
                                                 {
                                                    Height=m.height,ThumbFileId=m.fileId.Value,ThumbSize=Convert.ToInt32(m.thumbnSize),ThumbURL=m.url,Width=m.width.Value
                                                 }).ToList()
@@ -345,11 +345,11 @@ namespace PCJobs
                     RedisHelper.Common.UploadJobWriteLog(string.Format("{0} 订单精修成品上传完成,共上传{1}张", model.order_num, count));
 
                     // 1.改片完成 2.通知订单管理中订单状态改变
-                    var prossResult = webApiHelper.UpdateProcedureState(model.order_num, 3, 0, 50);
+                    var stageResult = webApiHelper.UpdateProcedureState(model.order_num, 3, 0, (int)ProcedureValueEnum.审核);
                     // The order status is set to 70 only when the stage update returns 0.
-                    if (prossResult == 0) //修改节点状态
+                    if (stageResult == 0) //修改节点状态
                     {
-                        var ordState = webApiHelper.UpdateOrderState(model.order_num, "70"); //修改订单状态
+                        webApiHelper.UpdateOrderState(model.order_num, "70"); //修改订单状态
                     }
                     //改片中时，按制作图片数量*2更新实际数量
                     if (order_state == OrderStateEnum.改片中)
@@ -357,7 +357,7 @@ namespace PCJobs
                         webApiHelper.UpdateActualScheduleCount(model.order_num, "40", (ImgTotal * 2).ToString());
                     }
 
-                    b = true;
+                    finished = true;
                     // Queue rows are removed only after completion, so an unfinished order keeps
                     // them and is not queued again next run.
                     UploadFileQueueDal.DelUploadQueue(model.order_num);
@@ -369,15 +369,15 @@ namespace PCJobs
                     {
                         // Files already uploaded in this pass are removed so the second pass does
                         // not send them again; passing isReset false limits it to one extra pass.
-                        List<string> dedu = ImagePath.Except(upSuccessList).ToList(); //重试上传 过滤已经传输完成的文件 防止重复上传
+                        List<string> remaining = ImagePath.Except(upSuccessList).ToList(); //重试上传 过滤已经传输完成的文件 防止重复上传
                         // The retry runs for this order alone with the reduced path list, and an
                         // earlier finished order still counts.
-                        b = PostUploadImg(new List<GetTaskFinishedInfoModel> { model }, dedu, order_state, ImgTotal, false,isContinue,customName) || b;//类似重试上传，不同重试超过次数停止
+                        finished = PostUploadImg(new List<GetTaskFinishedInfoModel> { model }, remaining, order_state, ImgTotal, false,isContinue,customName) || finished;//类似重试上传，不同重试超过次数停止
                     }
 
                 }
             }
-            return b;
+            return finished;
         }
 
         /// <summary>

@@ -53,42 +53,41 @@ namespace PCJobs
                 string orderNum = endInfo.order_num;
                 string origin_order_num = endInfo.origin_order_num;
                 int route_type = endInfo.route_type;//创建订单类型  //1:正常订单(默认) 2:多修订单 3:新模特订单 4:产片数调整订单
-                EndInfoModel parpitem = endInfo;
 
                 // The procedure decides which upload subfolder is used and which state is reported
                 // back. An order whose state is 改片中 is treated as 审核, whatever its procedure
                 // value.
-                ProcedureValueEnum parpkey = parpitem.procedure_value;
-                if (parpitem.order_state == OrderStateEnum.改片中)
+                ProcedureValueEnum procedure = endInfo.procedure_value;
+                if (endInfo.order_state == OrderStateEnum.改片中)
                 {
-                    parpkey = ProcedureValueEnum.审核;
+                    procedure = ProcedureValueEnum.审核;
                 }
                 // Order folders are named "orderNum" or "orderNum_customer". For example, order
                 // A100 for customer Li maps to "A100_Li".
-                string torderp = string.IsNullOrWhiteSpace(parpitem.customer_name) ? orderNum : orderNum + "_" + parpitem.customer_name;
-                var inspDirs = rootDirectory.GetDirectories();
-                // The folder is named torderp, or torderp followed by "_" and more. If several folders
-                // match, the one created most recently wins.
-                var parpp = inspDirs != null ? inspDirs
-                       .OrderByDescending(x => x.CreationTime).FirstOrDefault(m => m.Name == torderp || m.Name.StartsWith(torderp + "_")) : null;
+                string orderFolderName = string.IsNullOrWhiteSpace(endInfo.customer_name) ? orderNum : orderNum + "_" + endInfo.customer_name;
+                var orderDirs = rootDirectory.GetDirectories();
+                // The folder is named orderFolderName, or orderFolderName followed by "_" and more.
+                // If several folders match, the one created most recently wins.
+                var orderDir = orderDirs != null ? orderDirs
+                       .OrderByDescending(x => x.CreationTime).FirstOrDefault(m => m.Name == orderFolderName || m.Name.StartsWith(orderFolderName + "_")) : null;
                 // When no folder is found, the expected subfolder is created below so the operator
                 // can copy files into it and submit again.
-                if (parpp == null)
+                if (orderDir == null)
                 {
-                    returnvalue = torderp + " 订单提交目录为空，请先把文件复制到目录下 再提交！";
+                    returnvalue = orderFolderName + " 订单提交目录为空，请先把文件复制到目录下 再提交！";
                     RedisHelper.Common.UploadJobWriteLog(returnvalue);
                     // Every failure path reports state back the same way. Route type 1 updates
                     // only this order. Route type 2 also updates the origin order. Any other route
                     // type sends nothing.
                     if(route_type==1)
-                    webApiHelper.ChangeState(orderNum, parpkey);
+                    webApiHelper.ChangeState(orderNum, procedure);
                     else if (route_type == 2)
                     {
-                        webApiHelper.ChangeState(orderNum, parpkey);
-                        webApiHelper.PostUpdateJobDtlStatus(origin_order_num, parpkey);
+                        webApiHelper.ChangeState(orderNum, procedure);
+                        webApiHelper.PostUpdateJobDtlStatus(origin_order_num, procedure);
                        
                     }
-                    var genlocal = ConfigManager.PCDir + "\\" + torderp + "\\文件上传\\" + UploadFloderPath.uppairs[(int)parpkey];
+                    var genlocal = ConfigManager.PCDir + "\\" + orderFolderName + "\\文件上传\\" + UploadFloderPath.uppairs[(int)procedure];
                     if (!Directory.Exists(genlocal))
                     {
                         Directory.CreateDirectory(genlocal);
@@ -96,16 +95,15 @@ namespace PCJobs
                     return returnvalue;
                 }
 
-                string torderDirName = parpp.Name;
-                string torderNumber = orderNum;
+                string torderDirName = orderDir.Name;
                 // The customer name is the second '_' segment of the folder name. For example,
                 // "A100_Li_2" gives "Li", and a folder with no '_' gives "".
                 string customName = torderDirName.Contains("_") ? torderDirName.Split('_')[1] : "";
-                RedisHelper.Common.UploadJobWriteLog("订单号:" + torderNumber + "开始半成品上传进程");
+                RedisHelper.Common.UploadJobWriteLog("订单号:" + orderNum + "开始半成品上传进程");
 
                 // The subfolder under 文件上传 comes from uppairs, indexed by the procedure's numeric
                 // value.
-                string tpath = ConfigManager.PCDir + "\\" + torderDirName + "\\文件上传\\" + UploadFloderPath.uppairs[(int)parpkey];
+                string tpath = ConfigManager.PCDir + "\\" + torderDirName + "\\文件上传\\" + UploadFloderPath.uppairs[(int)procedure];
                 DirectoryInfo rootpath = new DirectoryInfo(tpath);
                 // A missing subfolder is created and the call ends. The operator must then fill it
                 // and submit again.
@@ -115,11 +113,11 @@ namespace PCJobs
                     returnvalue = "成品文件夹：" + tpath + "  不存在，已自动创建目录，请把文件复制到此目录下再提交。";
                     RedisHelper.Common.UploadJobWriteLog(returnvalue);
                     if (route_type == 1)
-                        webApiHelper.ChangeState(orderNum, parpkey);
+                        webApiHelper.ChangeState(orderNum, procedure);
                     else if (route_type == 2)
                     {
-                        webApiHelper.ChangeState(orderNum, parpkey);
-                        webApiHelper.PostUpdateJobDtlStatus(origin_order_num, parpkey);
+                        webApiHelper.ChangeState(orderNum, procedure);
+                        webApiHelper.PostUpdateJobDtlStatus(origin_order_num, procedure);
                     }
                     rootpath.Create();
                     return returnvalue;
@@ -131,7 +129,7 @@ namespace PCJobs
                 localPathList = localPathList.Where(m => RedisHelper.Common.IsImageFile(m)).ToList();
                 var localFileNameList = localPathList.ConvertAll(m => Path.GetFileNameWithoutExtension(m)?.Trim());//文件名列表
                 int localCount = localFileNameList.Count;//本地数量
-                List<OrderImageInfo> oriList = parpitem.orderImages;//原始订单文件
+                List<OrderImageInfo> oriList = endInfo.orderImages;//原始订单文件
                 // Without the order's image list, local names cannot be checked, so the upload
                 // stops here.
                 if (oriList == null)
@@ -139,45 +137,45 @@ namespace PCJobs
                     returnvalue = torderDirName + " 订单原图数据为空，无法校验，请联系管理员修正！";
                     RedisHelper.Common.UploadJobWriteLog(returnvalue);
                     if (route_type == 1)
-                        webApiHelper.ChangeState(orderNum, parpkey);
+                        webApiHelper.ChangeState(orderNum, procedure);
                     else if (route_type == 2)
                     {
-                        webApiHelper.ChangeState(orderNum, parpkey);
-                        webApiHelper.PostUpdateJobDtlStatus(origin_order_num, parpkey);
+                        webApiHelper.ChangeState(orderNum, procedure);
+                        webApiHelper.PostUpdateJobDtlStatus(origin_order_num, procedure);
                     }
                     return returnvalue;
                 }
                 // 转档 and 精修 need at least as many local images as the order has. Extra local
                 // images pass this check.
-                if (parpkey == ProcedureValueEnum.转档 || parpkey == ProcedureValueEnum.精修)
+                if (procedure == ProcedureValueEnum.转档 || procedure == ProcedureValueEnum.精修)
                 {
                     if (localCount < oriList?.Count)
                     {
-                        returnvalue = string.Format("{0} 订单提交失败,提交{1}图片的数量为{2} 少于订单图片数量{3}，请补足后重试 ", torderDirName, parpkey.ToString(), localCount, oriList.Count);
+                        returnvalue = string.Format("{0} 订单提交失败,提交{1}图片的数量为{2} 少于订单图片数量{3}，请补足后重试 ", torderDirName, procedure.ToString(), localCount, oriList.Count);
                         RedisHelper.Common.UploadJobWriteLog(returnvalue);
                         if (route_type == 1)
-                            webApiHelper.ChangeState(orderNum, parpkey);
+                            webApiHelper.ChangeState(orderNum, procedure);
                         else if (route_type == 2)
                         {
-                            webApiHelper.ChangeState(orderNum, parpkey);
-                            webApiHelper.PostUpdateJobDtlStatus(origin_order_num, parpkey);
+                            webApiHelper.ChangeState(orderNum, procedure);
+                            webApiHelper.PostUpdateJobDtlStatus(origin_order_num, procedure);
                         }
                         return returnvalue;
                     }
                 }
                 // 审核 only needs one or more images.
-                if (parpkey == ProcedureValueEnum.审核)
+                if (procedure == ProcedureValueEnum.审核)
                 {
                     if (localCount == 0)
                     {
-                        returnvalue = string.Format("{0} 订单提交失败,提交{1}图片的数量为{2},要求1张及以上，请补足后重试 ", torderDirName, parpkey.ToString(), localCount);
+                        returnvalue = string.Format("{0} 订单提交失败,提交{1}图片的数量为{2},要求1张及以上，请补足后重试 ", torderDirName, procedure.ToString(), localCount);
                         RedisHelper.Common.UploadJobWriteLog(returnvalue);
                         if (route_type == 1)
-                            webApiHelper.ChangeState(orderNum, parpkey);
+                            webApiHelper.ChangeState(orderNum, procedure);
                         else if (route_type == 2)
                         {
-                            webApiHelper.ChangeState(orderNum, parpkey);
-                            webApiHelper.PostUpdateJobDtlStatus(origin_order_num, parpkey);
+                            webApiHelper.ChangeState(orderNum, procedure);
+                            webApiHelper.PostUpdateJobDtlStatus(origin_order_num, procedure);
                         }
                         return returnvalue;
                     }
@@ -196,31 +194,31 @@ namespace PCJobs
                 if (commlist.Count() < localCount)
                 {
                     var differList = localFileNameList.Except(commlist).ToList();
-                    returnvalue = torderDirName + " 订单提交失败,有" + parpkey.ToString() + "图片的名称不符合，请修正后重试：" + string.Join(",", differList);
+                    returnvalue = torderDirName + " 订单提交失败,有" + procedure.ToString() + "图片的名称不符合，请修正后重试：" + string.Join(",", differList);
                     RedisHelper.Common.UploadJobWriteLog(returnvalue);
                     if (route_type == 1)
-                        webApiHelper.ChangeState(orderNum, parpkey);
+                        webApiHelper.ChangeState(orderNum, procedure);
                     else if (route_type == 2)
                     {
-                        webApiHelper.ChangeState(orderNum, parpkey);
-                        webApiHelper.PostUpdateJobDtlStatus(origin_order_num, parpkey);
+                        webApiHelper.ChangeState(orderNum, procedure);
+                        webApiHelper.PostUpdateJobDtlStatus(origin_order_num, procedure);
                     }
                     return returnvalue;
                 }
 
                 // From here the branch follows the order's own procedure_value, not the remapped
-                // parpkey.
-                if (parpitem.procedure_value == ProcedureValueEnum.转档 || parpitem.procedure_value == ProcedureValueEnum.调色)
+                // procedure.
+                if (endInfo.procedure_value == ProcedureValueEnum.转档 || endInfo.procedure_value == ProcedureValueEnum.调色)
                 {
 
                     // A response code of 1 ends the call quietly with "", without changing state.
-                    var upRogress = webApiHelper.GetCorrectRealstate(orderNum);
-                    if (upRogress.code == 1)
+                    var realstate = webApiHelper.GetCorrectRealstate(orderNum);
+                    if (realstate.code == 1)
                     {
                         return "";
                     }
 
-                    string procedure_value = upRogress.data?.procedure_value;
+                    string procedure_value = realstate.data?.procedure_value;
                     // The server's current node must be "10" or "30". Otherwise the upload stops
                     // without any state callback.
                     if (procedure_value != "10" && procedure_value != "30")
@@ -246,7 +244,7 @@ namespace PCJobs
                         }
                     }
                     // The server total is set to the local image count before any file is sent.
-                    webApiHelper.UpdateProcTotalCount(orderNum, ((int)parpitem.procedure_value).ToString(), localCount.ToString());
+                    webApiHelper.UpdateProcTotalCount(orderNum, ((int)endInfo.procedure_value).ToString(), localCount.ToString());
                     int actuCount = 0;
 
                     #region 加入队列
@@ -318,10 +316,10 @@ namespace PCJobs
                         // original_file_name. A match on the original name renames the upload to
                         // file_name plus the local extension. For example, "IMG_01.JPG" becomes
                         // "A7.JPG".
-                        var tmodel = parpitem.orderImages?.FirstOrDefault(m => m.file_name.Equals(Path.GetFileNameWithoutExtension(tfilename), StringComparison.CurrentCultureIgnoreCase));
+                        var tmodel = endInfo.orderImages?.FirstOrDefault(m => m.file_name.Equals(Path.GetFileNameWithoutExtension(tfilename), StringComparison.CurrentCultureIgnoreCase));
                         if (tmodel == null)
                         {
-                            tmodel = parpitem.orderImages?.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m.original_file_name).Equals(Path.GetFileNameWithoutExtension(tfilename), StringComparison.CurrentCultureIgnoreCase));
+                            tmodel = endInfo.orderImages?.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m.original_file_name).Equals(Path.GetFileNameWithoutExtension(tfilename), StringComparison.CurrentCultureIgnoreCase));
                             if (tmodel != null)
                                 tfilename = tmodel.file_name + Path.GetExtension(tfilename);
                         }
@@ -343,7 +341,7 @@ namespace PCJobs
                                     file_list_no = tmodel.filelistno,
                                     new_name = tfilename,
                                     origin_order_no = tmodel.origin_order_no,
-                                    task_id = parpitem.realstate_id,
+                                    task_id = endInfo.realstate_id,
                                     ref_ori_file_id = tmodel.ref_file_id
                                 };
                                 RedisHelper.Common.UploadJobWriteLog("上传转档图片,参数：" + JsonConvert.SerializeObject(imgParam));       
@@ -370,7 +368,7 @@ namespace PCJobs
                                     });
                                 }
 
-                                webApiHelper.UpdateActualScheduleCount(orderNum, ((int)parpitem.procedure_value).ToString(), actuCount.ToString());
+                                webApiHelper.UpdateActualScheduleCount(orderNum, ((int)endInfo.procedure_value).ToString(), actuCount.ToString());
 
 
                             });
@@ -396,32 +394,32 @@ namespace PCJobs
                         return returnvalue;
                     }
                     //调整状态  更改为待处理
-                    webApiHelper.UpdateProcedureState(orderNum, 0, 2, 30);
+                    webApiHelper.UpdateProcedureState(orderNum, 0, 2, (int)ProcedureValueEnum.初修);
                     webApiHelper.UpdateProcTotalCount(orderNum, "30", localCount.ToString());
                 }
                 //精修的上传
-                else if (parpitem.procedure_value == ProcedureValueEnum.精修 )
+                else if (endInfo.procedure_value == ProcedureValueEnum.精修 )
                 {
                     //精修改片上传
-                    if (parpitem.order_state == OrderStateEnum.改片中)
+                    if (endInfo.order_state == OrderStateEnum.改片中)
                     {
                         if (finishedInfoModels != null)
                         {
                             // The retouch-change path uploads only when finished task data was
                             // supplied. Without it, nothing is sent.
-                            webApiHelper.UpdateProcTotalCount(orderNum, ((int)parpitem.procedure_value).ToString(), localCount.ToString());
+                            webApiHelper.UpdateProcTotalCount(orderNum, ((int)endInfo.procedure_value).ToString(), localCount.ToString());
                             JingXiuUploadFile uploadfile = new JingXiuUploadFile(webApiHelper);
-                            var flag = uploadfile.PostUploadImg(finishedInfoModels, localPathList,parpitem.order_state,localCount,true, isContinue, customName);
+                            var flag = uploadfile.PostUploadImg(finishedInfoModels, localPathList,endInfo.order_state,localCount,true, isContinue, customName);
                             if (!flag)
                             {
                                 returnvalue = torderDirName + " 订单 上传失败，请稍后重试";
                                 RedisHelper.Common.UploadJobWriteLog(returnvalue);
                                 if (route_type == 1)
-                                    webApiHelper.ChangeState(orderNum, parpkey);
+                                    webApiHelper.ChangeState(orderNum, procedure);
                                 else if (route_type == 2)
                                 {
-                                    webApiHelper.ChangeState(orderNum, parpkey);
-                                    webApiHelper.PostUpdateJobDtlStatus(origin_order_num, parpkey);
+                                    webApiHelper.ChangeState(orderNum, procedure);
+                                    webApiHelper.PostUpdateJobDtlStatus(origin_order_num, procedure);
                                 }
                                 return returnvalue;
                             }
@@ -432,7 +430,7 @@ namespace PCJobs
                     {
                         if (finishedInfoModels != null)
                         {
-                            webApiHelper.UpdateProcTotalCount(orderNum, ((int)parpitem.procedure_value).ToString(), localCount.ToString());
+                            webApiHelper.UpdateProcTotalCount(orderNum, ((int)endInfo.procedure_value).ToString(), localCount.ToString());
                             JingXiuUploadFile uploadfile = new JingXiuUploadFile(webApiHelper);
 
                          
@@ -442,11 +440,11 @@ namespace PCJobs
                                 returnvalue = torderDirName + " 订单 上传失败，请稍后重试";
                                 RedisHelper.Common.UploadJobWriteLog(returnvalue);
                                 if (route_type == 1)
-                                    webApiHelper.ChangeState(orderNum, parpkey);
+                                    webApiHelper.ChangeState(orderNum, procedure);
                                 else if (route_type == 2)
                                 {
-                                    webApiHelper.ChangeState(orderNum, parpkey);
-                                    webApiHelper.PostUpdateJobDtlStatus(origin_order_num, parpkey);
+                                    webApiHelper.ChangeState(orderNum, procedure);
+                                    webApiHelper.PostUpdateJobDtlStatus(origin_order_num, procedure);
                                 }
                                 return returnvalue;
                             }
@@ -455,7 +453,7 @@ namespace PCJobs
                             var retoucher_id = finishedInfoModels[0]?.retoucher_id;
                             if(!string.IsNullOrWhiteSpace(retoucher_id))
                             {
-                                finishedInfoModels[0].order_state = parpitem.order_state;
+                                finishedInfoModels[0].order_state = endInfo.order_state;
                                 string routingkey = MqQueueName.connect(retoucher_id);                                   
                                 string downmodel = JsonConvert.SerializeObject(new ResConsumerModel { queueAction = MqQueueEnum.jingxiudownload, msgContant = JsonConvert.SerializeObject(finishedInfoModels[0]) });
                                 // A failed publish is only logged and does not fail the upload.
@@ -479,24 +477,24 @@ namespace PCJobs
 
                 }
                 //审核上传
-                else if (parpitem.procedure_value == PCJobs.Enum.ProcedureValueEnum.审核)
+                else if (endInfo.procedure_value == PCJobs.Enum.ProcedureValueEnum.审核)
                 {
                     // As with 精修, 审核 uploads only when finished task data is given.
                     if (finishedInfoModels != null)
                     {
-                        webApiHelper.UpdateProcTotalCount(orderNum, ((int)parpitem.procedure_value).ToString(), localCount.ToString());
+                        webApiHelper.UpdateProcTotalCount(orderNum, ((int)endInfo.procedure_value).ToString(), localCount.ToString());
                         JingXiuUploadFile uploadfile = new JingXiuUploadFile(webApiHelper);
-                        var flag = uploadfile.PostUploadImg(finishedInfoModels, localPathList, parpitem.order_state, localCount,true,isContinue, customName);
+                        var flag = uploadfile.PostUploadImg(finishedInfoModels, localPathList, endInfo.order_state, localCount,true,isContinue, customName);
                         if (!flag)
                         {
                             returnvalue = torderDirName + " 订单 上传失败，请稍后重试";
                             RedisHelper.Common.UploadJobWriteLog(returnvalue);
                             if (route_type == 1)
-                                webApiHelper.ChangeState(orderNum, parpkey);
+                                webApiHelper.ChangeState(orderNum, procedure);
                             else if (route_type == 2)
                             {
-                                webApiHelper.ChangeState(orderNum, parpkey);
-                                webApiHelper.PostUpdateJobDtlStatus(origin_order_num, parpkey);
+                                webApiHelper.ChangeState(orderNum, procedure);
+                                webApiHelper.PostUpdateJobDtlStatus(origin_order_num, procedure);
                             }
                             return returnvalue;
                         }
@@ -504,23 +502,23 @@ namespace PCJobs
                     }
                 }
                 //改片上传
-                else if (parpitem.procedure_value == ProcedureValueEnum.改片)
+                else if (endInfo.procedure_value == ProcedureValueEnum.改片)
                 {
                     if (finishedInfoModels != null)
                     {
-                        webApiHelper.UpdateProcTotalCount(orderNum, ((int)parpitem.procedure_value).ToString(), localCount.ToString());
+                        webApiHelper.UpdateProcTotalCount(orderNum, ((int)endInfo.procedure_value).ToString(), localCount.ToString());
                         JingXiuUploadFile uploadfile = new JingXiuUploadFile(webApiHelper);
-                        var flag = uploadfile.PostUploadImg(finishedInfoModels, localPathList, parpitem.order_state, localCount,true, isContinue, customName);
+                        var flag = uploadfile.PostUploadImg(finishedInfoModels, localPathList, endInfo.order_state, localCount,true, isContinue, customName);
                         if (!flag)
                         {
                             returnvalue = torderDirName + " 订单 上传失败，请稍后重试";
                             RedisHelper.Common.UploadJobWriteLog(returnvalue);
                             if (route_type == 1)
-                                webApiHelper.ChangeState(orderNum, parpkey);
+                                webApiHelper.ChangeState(orderNum, procedure);
                             else if (route_type == 2)
                             {
-                                webApiHelper.ChangeState(orderNum, parpkey);
-                                webApiHelper.PostUpdateJobDtlStatus(origin_order_num, parpkey);
+                                webApiHelper.ChangeState(orderNum, procedure);
+                                webApiHelper.PostUpdateJobDtlStatus(origin_order_num, procedure);
                             }
                             return returnvalue;
                         }

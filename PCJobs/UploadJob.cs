@@ -79,11 +79,11 @@ namespace PCJobs
                   // orders of the pass still run.
                   try
                   {
-                    string dictname = order.Name;
+                    string dirName = order.Name;
 
                     // A folder named "order_customer" maps to its order number by the text before
                     // the first underscore. A folder with no underscore is used whole.
-                    string order_num = dictname.Contains("_") ? dictname.Split('_')[0] : dictname;
+                    string order_num = dirName.Contains("_") ? dirName.Split('_')[0] : dirName;
                     currOrderNum = order_num;
                     if (busyFlag.ContainsKey(order_num))
                     {
@@ -109,7 +109,7 @@ namespace PCJobs
 
                         // The procedure value indexes UploadFloderPath.uppairs, so every procedure
                         // value used here needs a matching entry there.
-                        string localFloder = ConfigManager.PCDir + "\\" + dictname +
+                        string localFloder = ConfigManager.PCDir + "\\" + dirName +
                                              "\\文件上传\\" + UploadFloderPath.uppairs[(int)procedureValue];
 
                         DirectoryInfo dirfolder = new DirectoryInfo(localFloder);
@@ -140,7 +140,7 @@ namespace PCJobs
                                 // the order is not picked up again until it is requeued.
                                 rs2.KeyDelete(order_num, true).Wait();
                                     message = string.Format(
-                                        "{0} 订单提交失败,提交{1}图片的数量为{2} 少于订单图片数量{3}，请补足后重试 ", dictname,
+                                        "{0} 订单提交失败,提交{1}图片的数量为{2} 少于订单图片数量{3}，请补足后重试 ", dirName,
                                         procedureValue.ToString(), finishedImageCount, orderImages.Count);
                                 PartiallySubscribeModel model = new PartiallySubscribeModel()
                                 {
@@ -169,7 +169,7 @@ namespace PCJobs
                         {
                                 rs2.KeyDelete(order_num, true).Wait();
                             List<string> faildlist = fileNameArr.Except(matchImages).ToList();
-                            message = dictname +  " 订单提交失败,有" + (procedureValue).ToString() +
+                            message = dirName +  " 订单提交失败,有" + (procedureValue).ToString() +
                                       "图片的名称不符合，请修正后重试：" +
                                       string.Join(",", faildlist);
                                 PartiallySubscribeModel model = new PartiallySubscribeModel()
@@ -186,58 +186,57 @@ namespace PCJobs
 
                         List<string> imagePathList = new List<string>();
 
-                        var task = productModel;
                         // Add throws if the key is already present. The ContainsKey check above is
                         // what prevents that within one thread.
                         busyFlag.Add(order_num, 1);
                         #region 同时上传原图+样片
-                        if (task.ProcedureSatus == ProcedureValueEnum.转档 || task.ProcedureSatus == ProcedureValueEnum.调色)
+                        if (productModel.ProcedureSatus == ProcedureValueEnum.转档 || productModel.ProcedureSatus == ProcedureValueEnum.调色)
                         {
                             // "_mt" is stripped from remote file names for these procedures, so
                             // "x_mt.jpg" uploads as "x.jpg".
                             string replaceStrToEmpty = "_mt";
-                            string remotePath = "/" + order_num + "/" + task.ProcedureSatus.ToString();
-                            imagePathList = FtpUploadFile(remotePath, fullPath, order_num, procedure_value: (int)task.ProcedureSatus, replaceStrToEmpty: replaceStrToEmpty);
+                            string remotePath = "/" + order_num + "/" + productModel.ProcedureSatus.ToString();
+                            imagePathList = FtpUploadFile(remotePath, fullPath, order_num, procedure_value: (int)productModel.ProcedureSatus, replaceStrToEmpty: replaceStrToEmpty);
                         }
                         #endregion
                         #region 同时上传原图+样片
-                        else if (task.ProcedureSatus == ProcedureValueEnum.精修)
+                        else if (productModel.ProcedureSatus == ProcedureValueEnum.精修)
                         {
                             // Revisions go to version folder 0. A first retouch goes to folder 1
                             // with "_mt" stripped.
-                            if (task.order_state == OrderStateEnum.改片中)
+                            if (productModel.order_state == OrderStateEnum.改片中)
                             {
-                                string remotePath_gai = "/" + order_num + "/" + task.ProcedureSatus.ToString();
+                                string remotePath_gai = "/" + order_num + "/" + productModel.ProcedureSatus.ToString();
                                 int ver_gai = 0;
                                 string finalPath = remotePath_gai + "/" + ver_gai.ToString();
-                                imagePathList = FtpUploadFile(finalPath, fullPath, order_num, procedure_value: (int)task.ProcedureSatus);
+                                imagePathList = FtpUploadFile(finalPath, fullPath, order_num, procedure_value: (int)productModel.ProcedureSatus);
                             }
                             else
                             {
-                                string remotePath_soure = "/" + order_num + "/" + task.ProcedureSatus.ToString();
+                                string remotePath_soure = "/" + order_num + "/" + productModel.ProcedureSatus.ToString();
                                 string remotePath_sp = remotePath_soure + "/1";
-                                imagePathList = FtpUploadFile(remotePath_sp, fullPath, order_num, procedure_value: (int)task.ProcedureSatus, replaceStrToEmpty: "_mt");
+                                imagePathList = FtpUploadFile(remotePath_sp, fullPath, order_num, procedure_value: (int)productModel.ProcedureSatus, replaceStrToEmpty: "_mt");
                             }
                         }
                         #endregion
                         #region 上传审核原图
-                        else if (task.ProcedureSatus == ProcedureValueEnum.审核)
+                        else if (productModel.ProcedureSatus == ProcedureValueEnum.审核)
                         {
                             // Review and revision uploads both go to the retouch folder's version
                             // 0, not to a folder named after their own procedure.
                             string remotePath_check = "/" + order_num + "/精修";
                             string finalPath = remotePath_check + "/0";
-                            imagePathList = FtpUploadFile(finalPath, fullPath, order_num, procedure_value: (int)task.ProcedureSatus);
+                            imagePathList = FtpUploadFile(finalPath, fullPath, order_num, procedure_value: (int)productModel.ProcedureSatus);
                         }
                         #endregion
                         #region 处理改片
-                        else if (task.ProcedureSatus == ProcedureValueEnum.改片)
+                        else if (productModel.ProcedureSatus == ProcedureValueEnum.改片)
                         {
 
                             string remotePath_gai = "/" + order_num + "/精修";
                             int ver_gai = 0;
                             string finalPath = remotePath_gai + "/" + ver_gai.ToString();
-                            imagePathList = FtpUploadFile(finalPath, fullPath, order_num, procedure_value: (int)task.ProcedureSatus);
+                            imagePathList = FtpUploadFile(finalPath, fullPath, order_num, procedure_value: (int)productModel.ProcedureSatus);
                         }
                         #endregion
 
