@@ -87,10 +87,10 @@ namespace PCJobs
             // The source folder is chosen by which folder already holds exactly the expected
             // number of images: the fine-image folder first, then the original-image folder.
             // Otherwise the images are downloaded into the plate folder.
-            var num = Directory.EnumerateFiles(downloadJingXiuFilePath).Where(m => RedisHelper.Common.IsImageFile(m)).Count();
-            if (num == photos.originImages.Count)
+            var fineCount = Directory.EnumerateFiles(downloadJingXiuFilePath).Where(m => RedisHelper.Common.IsImageFile(m)).Count();
+            if (fineCount == photos.originImages.Count)
             {
-                var filesuuploadFine = Directory.EnumerateFiles(uploadPlateFilePath).Where(m => RedisHelper.Common.IsImageFile(m)).ToList();
+                var uploadedFineFiles = Directory.EnumerateFiles(uploadPlateFilePath).Where(m => RedisHelper.Common.IsImageFile(m)).ToList();
             //存在及移动
             foreach (var item in plateToFineImages)
                 {
@@ -105,11 +105,11 @@ namespace PCJobs
                     {
                         // A file in the plate upload folder with the same name, compared without
                         // case or extension, is preferred over the downloaded copy.
-                        var savefilepath2 = filesuuploadFine.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m).Equals(item.file_name, StringComparison.CurrentCultureIgnoreCase));
+                        var uploadedFilePath = uploadedFineFiles.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m).Equals(item.file_name, StringComparison.CurrentCultureIgnoreCase));
 
-                        if (filesuuploadFine.Count > 0 && savefilepath2 != null)
+                        if (uploadedFineFiles.Count > 0 && uploadedFilePath != null)
                         {
-                            System.IO.File.Copy(savefilepath2, originNewPath);
+                            System.IO.File.Copy(uploadedFilePath, originNewPath);
                         }
                         else
                         {
@@ -123,20 +123,20 @@ namespace PCJobs
                     {                                               
                         // When the target already exists, only a matching uploaded file replaces
                         // it. The downloaded copy never overwrites it.
-                        var savefilepath3 = filesuuploadFine.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m).Equals(item.file_name, StringComparison.CurrentCultureIgnoreCase));
-                        if (filesuuploadFine.Count>0 && savefilepath3!=null)
+                        var uploadedFilePath = uploadedFineFiles.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m).Equals(item.file_name, StringComparison.CurrentCultureIgnoreCase));
+                        if (uploadedFineFiles.Count>0 && uploadedFilePath!=null)
                         {                                                      
-                            System.IO.File.Copy(savefilepath3, originNewPath,true);
+                            System.IO.File.Copy(uploadedFilePath, originNewPath,true);
                         }
                     }
                 }
             }
             else 
             {
-                var num2 = Directory.EnumerateFiles(originDirPath).Where(m => RedisHelper.Common.IsImageFile(m)).Count();
-                if (num2 == photos.originImages.Count)
+                var originCount = Directory.EnumerateFiles(originDirPath).Where(m => RedisHelper.Common.IsImageFile(m)).Count();
+                if (originCount == photos.originImages.Count)
                 {
-                    var filesuuploadFine = Directory.EnumerateFiles(uploadPlateFilePath).Where(m => RedisHelper.Common.IsImageFile(m)).ToList();
+                    var uploadedFineFiles = Directory.EnumerateFiles(uploadPlateFilePath).Where(m => RedisHelper.Common.IsImageFile(m)).ToList();
                     //存在及移动
                     foreach (var item in plateToFineImages)
                     {
@@ -149,11 +149,11 @@ namespace PCJobs
                         if (!Directory.Exists(finedirpath)) Directory.CreateDirectory(finedirpath);
                         if (!System.IO.File.Exists(originNewPath))
                         {
-                            var savefilepath2 = filesuuploadFine.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m).Equals(item.file_name, StringComparison.CurrentCultureIgnoreCase));
+                            var uploadedFilePath = uploadedFineFiles.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m).Equals(item.file_name, StringComparison.CurrentCultureIgnoreCase));
 
-                            if (filesuuploadFine.Count > 0 && savefilepath2 != null)
+                            if (uploadedFineFiles.Count > 0 && uploadedFilePath != null)
                             {
-                                System.IO.File.Copy(savefilepath2, originNewPath);
+                                System.IO.File.Copy(uploadedFilePath, originNewPath);
                             }
                             else
                             {
@@ -165,10 +165,10 @@ namespace PCJobs
                         }
                         else
                         {
-                            var savefilepath3 = filesuuploadFine.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m).Equals(item.file_name, StringComparison.CurrentCultureIgnoreCase));
-                            if (filesuuploadFine.Count > 0 && savefilepath3 != null)
+                            var uploadedFilePath = uploadedFineFiles.FirstOrDefault(m => Path.GetFileNameWithoutExtension(m).Equals(item.file_name, StringComparison.CurrentCultureIgnoreCase));
+                            if (uploadedFineFiles.Count > 0 && uploadedFilePath != null)
                             {
-                                System.IO.File.Copy(savefilepath3, originNewPath, true);
+                                System.IO.File.Copy(uploadedFilePath, originNewPath, true);
                             }
                         }
                     }
