@@ -77,7 +77,7 @@ namespace PCNetStation
             string filePath = AppDomain.CurrentDomain.BaseDirectory + "LoginInfo";
             if (!File.Exists(filePath))
             {
-                LgoinInputText inputText = new LgoinInputText();
+                LoginInputText inputText = new LoginInputText();
                 inputText.ShowDialog();
                 return;
 
@@ -93,7 +93,7 @@ namespace PCNetStation
                 }
                 if (string.IsNullOrWhiteSpace(info))
                 {
-                    LgoinInputText inputText = new LgoinInputText();
+                    LoginInputText inputText = new LoginInputText();
                     inputText.ShowDialog();
                     return;
                 }
@@ -284,7 +284,7 @@ namespace PCNetStation
                     {
 
                         //修改账号
-                        LgoinInputText inputText = new LgoinInputText();
+                        LoginInputText inputText = new LoginInputText();
                         inputText.updateflag = 1;
                         inputText.Show();
                         break;

@@ -89,7 +89,7 @@ namespace PCNetStation.UiTests
             {
                 Ui.Run(() =>
                 {
-                    var dialog = new LgoinInputText();
+                    var dialog = new LoginInputText();
                     dialog.Show();
                     Ui.Field<TextBox>(dialog, "textBox2").Text = login;
                     Ui.Field<Button>(dialog, "button1").PerformClick();
@@ -188,7 +188,7 @@ namespace PCNetStation.UiTests
                     Assert.Equal("任务进度明细 2 id,orderNum,customName,ImageTotal,imageSchedule,ScheduleValue 66.67 %", progress);
 
                     Click("mnuLog");
-                    var edit = Application.OpenForms.OfType<LgoinInputText>().Single(m => m.Visible);
+                    var edit = Application.OpenForms.OfType<LoginInputText>().Single(m => m.Visible);
                     Assert.Equal(1, edit.updateflag);
                     Assert.Equal(dir, Ui.Field<TextBox>(edit, "textBox1").Text);
                     Assert.Equal(login, Ui.Field<TextBox>(edit, "textBox2").Text);

@@ -1,6 +1,6 @@
 namespace PCNetStation
 {
-    partial class LgoinInputText
+    partial class LoginInputText
     {
         /// <summary>
         /// 必需的设计器变量。
@@ -14,7 +14,7 @@ namespace PCNetStation
         /// </summary>
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(LgoinInputText));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(LoginInputText));
             this.groupBox1 = new System.Windows.Forms.GroupBox();
             this.button2 = new System.Windows.Forms.Button();
             this.button1 = new System.Windows.Forms.Button();
@@ -93,7 +93,7 @@ namespace PCNetStation
             this.label1.TabIndex = 0;
             this.label1.Text = "工作目录";
             // 
-            // LgoinInputText
+            // LoginInputText
             // 
             this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 12F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
@@ -101,10 +101,10 @@ namespace PCNetStation
             this.Controls.Add(this.groupBox1);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.MaximizeBox = false;
-            this.Name = "LgoinInputText";
+            this.Name = "LoginInputText";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "账号信息输入";
-            this.Load += new System.EventHandler(this.LgoinInputText_Load);
+            this.Load += new System.EventHandler(this.LoginInputText_Load);
             this.groupBox1.ResumeLayout(false);
             this.groupBox1.PerformLayout();
             this.ResumeLayout(false);

@@ -6,14 +6,14 @@ using PCJobs;
 using System.IO;
 namespace PCNetStation
 {
-    public partial class LgoinInputText : Form
+    public partial class LoginInputText : Form
     {
         public int updateflag { get; set; } = 0;
-        public LgoinInputText()
+        public LoginInputText()
         {
             InitializeComponent();
 
-            FormClosed += LgoinInputText_FormClosed;
+            FormClosed += LoginInputText_FormClosed;
         }
 
         private void button2_Click(object sender, EventArgs e)
@@ -74,7 +74,7 @@ namespace PCNetStation
             }
         }
 
-        private void LgoinInputText_FormClosed(object sender, FormClosedEventArgs e)
+        private void LoginInputText_FormClosed(object sender, FormClosedEventArgs e)
         {
             Task.Delay(1000).ContinueWith((t) =>
             {
@@ -84,7 +84,7 @@ namespace PCNetStation
             }, TaskScheduler.FromCurrentSynchronizationContext());
         }
 
-        private void LgoinInputText_Load(object sender, EventArgs e)
+        private void LoginInputText_Load(object sender, EventArgs e)
         {
             string filePath = AppDomain.CurrentDomain.BaseDirectory + "LoginInfo";
             if (!File.Exists(filePath))
